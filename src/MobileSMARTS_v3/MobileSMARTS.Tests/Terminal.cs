@@ -1,0 +1,158 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+
+namespace MobileSMARTS.Tests
+{
+	sealed class Terminal : IDisposable
+	{
+		static readonly string[] Permissions = { "android.permission.WRITE_EXTERNAL_STORAGE", "android.permission.READ_PHONE_STATE", "android.permission.CAMERA" };
+		readonly Process _process;
+		readonly StringBuilder _output = new StringBuilder();
+		int _mark;
+
+		public Terminal(string data, params string[] args)
+		{
+			Data = data;
+			var launcher = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Mono.Android.exe");
+			_process = new Process
+			{
+				StartInfo = new ProcessStartInfo("mono", "\"" + launcher + "\" --data \"" + data + "\" " + string.Join(" ", args.Select(a => "\"" + a + "\"")))
+				{
+					UseShellExecute = false,
+					RedirectStandardInput = true,
+					RedirectStandardOutput = true,
+					RedirectStandardError = true,
+				},
+			};
+			_process.OutputDataReceived += (s, e) => Append(e.Data);
+			_process.ErrorDataReceived += (s, e) => Append(e.Data);
+			_process.Start();
+			_process.BeginOutputReadLine();
+			_process.BeginErrorReadLine();
+		}
+
+		public string Data { get; }
+
+		public string MainPath
+		{
+			get { return Path.Combine(Data, "sdcard", "MobileSMARTS"); }
+		}
+
+		public string Output
+		{
+			get
+			{
+				lock (_output)
+					return _output.ToString();
+			}
+		}
+
+		public string Log
+		{
+			get
+			{
+				var file = Path.Combine(MainPath, "Log", "MobileSMARTS.log");
+				return File.Exists(file) ? File.ReadAllText(file) : "";
+			}
+		}
+
+		public static string NewData(bool granted = true)
+		{
+			var data = Path.Combine(Path.GetTempPath(), "ms-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(Path.Combine(data, "app"));
+			if (granted)
+				File.WriteAllLines(Path.Combine(data, "app", "permissions"), Permissions);
+			return data;
+		}
+
+		public static string AddBase(string data, string folder, string id, string configuration, string appTypeId = "MobileSMARTS.Warehouse")
+		{
+			var path = Path.Combine(data, "sdcard", "MobileSMARTS", "Documents", folder);
+			Directory.CreateDirectory(path);
+			File.WriteAllText(Path.Combine(path, "AppInstance.xml"), "<AppInstanceInfo><Id>" + id + "</Id><Name>" + folder + "</Name><AppTypeId>" + appTypeId + "</AppTypeId></AppInstanceInfo>");
+			if (configuration != null)
+				File.WriteAllText(Path.Combine(path, "Configuration.xml"), configuration);
+			return path;
+		}
+
+		void Append(string line)
+		{
+			if (line == null)
+				return;
+			lock (_output)
+				_output.Append(line).Append('\n');
+		}
+
+		public string WaitFor(string text, int seconds = 30)
+		{
+			var until = DateTime.Now.AddSeconds(seconds);
+			while (DateTime.Now < until)
+			{
+				lock (_output)
+				{
+					var all = _output.ToString();
+					var index = all.IndexOf(text, _mark, StringComparison.Ordinal);
+					if (index >= 0)
+					{
+						_mark = index + text.Length;
+						var start = all.LastIndexOf("== ", index, StringComparison.Ordinal);
+						return all.Substring(Math.Max(start, 0), all.IndexOf("\n\n", index) > 0 ? all.IndexOf("\n\n", index) - Math.Max(start, 0) : all.Length - Math.Max(start, 0));
+					}
+				}
+				Thread.Sleep(50);
+			}
+			throw new TimeoutException("'" + text + "' not shown:\n" + Output);
+		}
+
+		public void Send(string command)
+		{
+			_process.StandardInput.WriteLine(command);
+			_process.StandardInput.Flush();
+		}
+
+		public int Item(string label)
+		{
+			var screen = WaitFor("] " + label);
+			return int.Parse(Regex.Match(screen, "\\[(\\d+)\\] " + Regex.Escape(label)).Groups[1].Value);
+		}
+
+		public void Tap(string label)
+		{
+			Send("tap " + Item(label));
+		}
+
+		public void Type(string label, string text)
+		{
+			var screen = WaitFor(label);
+			var field = Regex.Match(screen.Substring(screen.IndexOf(label, StringComparison.Ordinal)), "\\[(\\d+)\\] \\[").Groups[1].Value;
+			Send("type " + field + " " + text);
+		}
+
+		public int WaitExit(int seconds = 30)
+		{
+			if (!_process.WaitForExit(seconds * 1000))
+				throw new TimeoutException("still running:\n" + Output);
+			_process.WaitForExit();
+			return _process.ExitCode;
+		}
+
+		public void Dispose()
+		{
+			if (!_process.HasExited)
+				_process.Kill();
+			_process.WaitForExit();
+			try
+			{
+				Directory.Delete(Data, true);
+			}
+			catch (IOException)
+			{
+			}
+		}
+	}
+}

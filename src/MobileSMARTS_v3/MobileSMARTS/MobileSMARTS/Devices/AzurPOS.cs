@@ -1,0 +1,11 @@
+using Alnotor.Barcoding;
+
+namespace Alnotor.Compact.Core.AzurPOS
+{
+	public class AzurPosMobileComputer : MobileComputer
+	{
+		public AzurPosMobileComputer() : base()
+		{
+		}
+	}
+}

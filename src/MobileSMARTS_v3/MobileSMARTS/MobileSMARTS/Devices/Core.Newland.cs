@@ -1,0 +1,11 @@
+using Alnotor.Barcoding;
+
+namespace Alnotor.Compact.Core.Newland
+{
+	public class NQ1000MobileComputer : MobileComputer
+	{
+		public NQ1000MobileComputer() : base()
+		{
+		}
+	}
+}

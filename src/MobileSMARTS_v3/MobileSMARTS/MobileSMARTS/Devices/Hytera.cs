@@ -1,0 +1,11 @@
+using Alnotor.Barcoding;
+
+namespace Alnotor.Compact.Core.Hytera
+{
+	public class HyteraMobileComputer : MobileComputer
+	{
+		public HyteraMobileComputer() : base()
+		{
+		}
+	}
+}

@@ -1,0 +1,11 @@
+using Alnotor.Barcoding;
+
+namespace Alnotor.Warehouse.Compact.PiTECH
+{
+	public class PiTECHMobileComputer : MobileComputer
+	{
+		public PiTECHMobileComputer() : base()
+		{
+		}
+	}
+}

@@ -1,0 +1,45 @@
+using Android.Views;
+using Android.Widget;
+using Alnotor.CompactForms;
+
+namespace Alnotor.Warehouse.Compact.Forms
+{
+	public class MainForm : Form
+	{
+		readonly TextView _barcode;
+
+		public MainForm()
+		{
+			Text = MainApp.CurrentWarehouse == null ? "Mobile SMARTS" : MainApp.CurrentWarehouse.Name;
+			AddLabel(MainApp.CurrentUser.Name, FormStyle.CurrentStyle.LargeFont);
+			foreach (var type in DocumentStorage.Descriptions)
+				AddButton(type.Name, () => Open(new Document { DocumentTypeName = type.Name, DocumentType = type }));
+			_barcode = AddLabel("");
+		}
+
+		static void Open(Document document)
+		{
+			FormStack.Session["editedDocument"] = document;
+			FormStack.Show(typeof(ActionForm));
+		}
+
+		protected internal override void OnLoad()
+		{
+			var id = FormStack.Session.GetString("OpenedDocumentId");
+			var quick = FormStack.Session.GetBoolean("QuickRun");
+			FormStack.Session["QuickRun"] = null;
+			FormStack.Session["OpenedDocumentId"] = null;
+			if (quick && id != null)
+			{
+				var document = DocumentStorage.Load(id, FormStack.Session.GetString("OpenedDocumentTypeName"));
+				if (document != null)
+					Open(document);
+			}
+		}
+
+		protected internal override void OnScan(string barcode)
+		{
+			_barcode.Text = LR.Get("Штрихкод: ") + barcode;
+		}
+	}
+}

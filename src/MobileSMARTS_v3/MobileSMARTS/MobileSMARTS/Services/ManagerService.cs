@@ -1,0 +1,30 @@
+using System;
+using System.Web.Services;
+using System.Web.Services.Protocols;
+
+namespace Alnotor.Warehouse.Compact.Services
+{
+	[WebServiceBinding(Name = "ManagerServiceSoap", Namespace = "http://alnotor.ru/")]
+	public class ManagerService : SoapHttpClientProtocol
+	{
+		public string AddressPort
+		{
+			get
+			{
+				var uri = new Uri(Url);
+				return uri.Host + ":" + uri.Port;
+			}
+		}
+
+		public static ManagerService GetService(string url)
+		{
+			return new ManagerService { Url = url };
+		}
+
+		[SoapDocumentMethod("http://alnotor.ru/GetServerAppInstanceById", RequestNamespace = "http://alnotor.ru/", ResponseNamespace = "http://alnotor.ru/")]
+		public string GetServerAppInstanceById(string id)
+		{
+			return (string)Invoke("GetServerAppInstanceById", new object[] { id })[0];
+		}
+	}
+}
