@@ -99,9 +99,10 @@ namespace MobileSMARTS.Tests
 					var index = all.IndexOf(text, _mark, StringComparison.Ordinal);
 					if (index >= 0)
 					{
-						_mark = index + text.Length;
-						var start = all.LastIndexOf("== ", index, StringComparison.Ordinal);
-						return all.Substring(Math.Max(start, 0), all.IndexOf("\n\n", index) > 0 ? all.IndexOf("\n\n", index) - Math.Max(start, 0) : all.Length - Math.Max(start, 0));
+						var start = Math.Max(all.LastIndexOf("== ", index, StringComparison.Ordinal), 0);
+						var end = all.IndexOf("\n\n", index, StringComparison.Ordinal);
+						_mark = start;
+						return all.Substring(start, (end < 0 ? all.Length : end) - start);
 					}
 				}
 				Thread.Sleep(50);

@@ -34,7 +34,7 @@ namespace Alnotor.Warehouse.Compact.Forms
 				if (action.Interactive)
 				{
 					Visibility = ViewStates.Visible;
-					AddLabel(action.Message);
+					AddView(TextMarkup.Create(Context, action.Message));
 					AddButton(LR.Get("Далее"), () =>
 					{
 						action.Run();

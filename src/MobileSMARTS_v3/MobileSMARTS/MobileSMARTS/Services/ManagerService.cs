@@ -21,7 +21,7 @@ namespace Alnotor.Warehouse.Compact.Services
 			return new ManagerService { Url = url };
 		}
 
-		[SoapDocumentMethod("http://alnotor.ru/GetServerAppInstanceById", RequestNamespace = "http://alnotor.ru/", ResponseNamespace = "http://alnotor.ru/")]
+		[SoapDocumentMethod]
 		public string GetServerAppInstanceById(string id)
 		{
 			return (string)Invoke("GetServerAppInstanceById", new object[] { id })[0];

@@ -48,7 +48,7 @@ namespace Alnotor.CompactForms
 			var position = 0;
 			foreach (Match match in Link.Matches(text))
 			{
-				layout.AddView(new TextBlock(context) { Text = text.Substring(position, match.Index - position).Trim() });
+				layout.AddView(new TextBlock(context) { Text = text.Substring(position, match.Index - position).Trim(), TextSize = FormStyle.CurrentStyle.NormalFont.Size });
 				var href = match.Groups[1].Value;
 				var link = new TextBlock(context) { Text = match.Groups[2].Value, ContentDescription = href };
 				link.Click += (s, e) => TextBlock.RaiseUrlDirection(href);
@@ -57,7 +57,7 @@ namespace Alnotor.CompactForms
 					Links.Add(link);
 				position = match.Index + match.Length;
 			}
-			layout.AddView(new TextBlock(context) { Text = text.Substring(position).Trim() });
+			layout.AddView(new TextBlock(context) { Text = text.Substring(position).Trim(), TextSize = FormStyle.CurrentStyle.NormalFont.Size });
 			return layout;
 		}
 
