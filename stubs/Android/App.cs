@@ -58,7 +58,18 @@ namespace Android.App
 	public class Activity : ContextWrapper
 	{
 		public Intent Intent { get; set; }
-		public ScreenOrientation RequestedOrientation { get; set; } = ScreenOrientation.Unspecified;
+		ScreenOrientation _requestedOrientation = ScreenOrientation.Unspecified;
+
+		public ScreenOrientation RequestedOrientation
+		{
+			get { return _requestedOrientation; }
+			set
+			{
+				_requestedOrientation = value;
+				Host.Orient(this);
+			}
+		}
+
 		public Window Window { get; } = new Window();
 		public IWindowManager WindowManager { get; } = new WindowManager();
 		public Media.Stream VolumeControlStream { get; set; }

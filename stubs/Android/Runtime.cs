@@ -209,11 +209,10 @@ namespace Android.Runtime
 					SendBroadcast(new Intent(Launcher.ScanAction).PutExtra(Launcher.ScanExtra, command.Substring(5)));
 					break;
 				case "rotate":
-					var w = Metrics.WidthPixels;
-					Metrics.WidthPixels = Metrics.HeightPixels;
-					Metrics.HeightPixels = w;
-					foreach (var a in Activities.ToArray())
-						a.OnConfigurationChanged(a.Resources.Configuration);
+					if (Landscape(Top.RequestedOrientation) == null)
+						Rotate();
+					else
+						Write("(orientation locked)");
 					break;
 				case "kill":
 					var state = new Bundle();
@@ -239,6 +238,28 @@ namespace Android.Runtime
 					Write("(commands: tap N, type N TEXT, back, scan DATA, rotate, kill, crash, quit)");
 					break;
 			}
+		}
+
+		static bool? Landscape(Content.PM.ScreenOrientation o)
+		{
+			var name = o.ToString();
+			return name.EndsWith("Landscape") ? true : name.EndsWith("Portrait") ? false : (bool?)null;
+		}
+
+		internal static void Orient(Activity activity)
+		{
+			var landscape = Landscape(activity.RequestedOrientation);
+			if (landscape != null && landscape != Metrics.WidthPixels > Metrics.HeightPixels)
+				OnUi(Rotate);
+		}
+
+		static void Rotate()
+		{
+			var w = Metrics.WidthPixels;
+			Metrics.WidthPixels = Metrics.HeightPixels;
+			Metrics.HeightPixels = w;
+			foreach (var a in Activities.ToArray())
+				a.OnConfigurationChanged(a.Resources.Configuration);
 		}
 
 		internal static void Post(System.Action action)

@@ -70,14 +70,20 @@ namespace MobileSMARTS.Tests
 			return data;
 		}
 
+		public static void Write(string data, string file, string text)
+		{
+			var path = Path.Combine(data, file);
+			Directory.CreateDirectory(Path.GetDirectoryName(path));
+			File.WriteAllText(path, text);
+		}
+
 		public static string AddBase(string data, string folder, string id, string configuration, string appTypeId = "MobileSMARTS.Warehouse")
 		{
-			var path = Path.Combine(data, "sdcard", "MobileSMARTS", "Documents", folder);
-			Directory.CreateDirectory(path);
-			File.WriteAllText(Path.Combine(path, "AppInstance.xml"), "<AppInstanceInfo><Id>" + id + "</Id><Name>" + folder + "</Name><AppTypeId>" + appTypeId + "</AppTypeId></AppInstanceInfo>");
+			var path = "sdcard/MobileSMARTS/Documents/" + folder + "/";
+			Write(data, path + "AppInstance.xml", "<AppInstanceInfo><Id>" + id + "</Id><Name>" + folder + "</Name><AppTypeId>" + appTypeId + "</AppTypeId></AppInstanceInfo>");
 			if (configuration != null)
-				File.WriteAllText(Path.Combine(path, "Configuration.xml"), configuration);
-			return path;
+				Write(data, path + "Configuration.xml", configuration);
+			return Path.Combine(data, path);
 		}
 
 		void Append(string line)
@@ -147,13 +153,6 @@ namespace MobileSMARTS.Tests
 			if (!_process.HasExited)
 				_process.Kill();
 			_process.WaitForExit();
-			try
-			{
-				Directory.Delete(Data, true);
-			}
-			catch (IOException)
-			{
-			}
 		}
 	}
 }

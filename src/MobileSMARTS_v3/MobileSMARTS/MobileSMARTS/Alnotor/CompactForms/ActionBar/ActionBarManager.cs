@@ -15,6 +15,7 @@ namespace Alnotor.CompactForms.ActionBar
 		readonly MainActivity _activity;
 		ActionBarDrawerToggle _drawerToggle;
 		string _title;
+		Drawable _logo;
 
 		public ActionBarManager(MainActivity activity)
 		{
@@ -49,7 +50,7 @@ namespace Alnotor.CompactForms.ActionBar
 				var bar = _activity.SupportActionBar;
 				if (bar == null)
 					return;
-				if (visible)
+				if (visible && _activity.ActionBarShowDefault)
 					bar.Show();
 				else
 					bar.Hide();
@@ -59,7 +60,7 @@ namespace Alnotor.CompactForms.ActionBar
 		public void Apply()
 		{
 			RefreshTitle();
-			SetActionBarVisibility(_activity.ActionBarShowDefault);
+			SetActionBarVisibility(true);
 		}
 
 		public void RefreshTitle()
@@ -67,8 +68,10 @@ namespace Alnotor.CompactForms.ActionBar
 			FormStack.InvokeIfNeeded(() =>
 			{
 				var form = FormStack.TopForm;
-				if (_activity.SupportActionBar != null)
-					_activity.SupportActionBar.Title = _title ?? (form != null ? form.Text : null) ?? "Mobile SMARTS";
+				if (_activity.SupportActionBar == null)
+					return;
+				_activity.SupportActionBar.Title = _title ?? (form != null ? form.Text : null) ?? "Mobile SMARTS";
+				_activity.SupportActionBar.SetLogo(_logo);
 			});
 		}
 
@@ -80,7 +83,8 @@ namespace Alnotor.CompactForms.ActionBar
 
 		public void SetLogo(Drawable logo)
 		{
-			FormStack.InvokeIfNeeded(() => _activity.SupportActionBar?.SetLogo(logo));
+			_logo = logo;
+			RefreshTitle();
 		}
 
 		public void UpdateTheme(ActionBarTheme theme)
