@@ -118,6 +118,8 @@ namespace MobileSMARTS.Tests
 
 		public void Send(string command)
 		{
+			lock (_output)
+				_mark = _output.Length;
 			_process.StandardInput.WriteLine(command);
 			_process.StandardInput.Flush();
 		}

@@ -12,6 +12,7 @@ namespace Alnotor.Warehouse.Compact.Forms
 		public BarcodeLoginForm()
 		{
 			Text = LR.Get("Вход");
+			FormStack.Session["currentUser"] = null;
 			AddLabel(LR.Get("Пользователь"));
 			_login = AddEdit();
 			AddLabel(LR.Get("Пароль"));
