@@ -148,6 +148,10 @@ namespace Alnotor.Warehouse.Compact
 			var result = false;
 			try
 			{
+				var file = Path.Combine(info.ConfigurationPath, Environment.ConfigurationFileName);
+				if (!File.Exists(file) && !string.IsNullOrEmpty(info.MSServerAddress))
+					using (var client = new System.Net.WebClient())
+						client.DownloadFile("http://" + info.MSServerAddress + "/" + info.Id + "/" + Environment.ConfigurationFileName, file);
 				Environment.Load(info.ConfigurationPath);
 				CurrentApp = info;
 				ApplicationId = info.Id;

@@ -24,7 +24,15 @@ namespace Alnotor.Warehouse.Compact.Services
 		[SoapDocumentMethod]
 		public string GetServerAppInstanceById(string id)
 		{
-			return (string)Invoke("GetServerAppInstanceById", new object[] { id })[0];
+			try
+			{
+				return (string)Invoke("GetServerAppInstanceById", new object[] { id })[0];
+			}
+			catch (Exception ex)
+			{
+				Log.Write(LR.Get("Не удалось получить описание базы с сервера ") + Url, ex);
+				throw;
+			}
 		}
 	}
 }
