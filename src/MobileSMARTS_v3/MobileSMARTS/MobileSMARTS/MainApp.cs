@@ -88,6 +88,7 @@ namespace Alnotor.Warehouse.Compact
 		public static void StartupInitializeFirst(Activity activity)
 		{
 			Context = activity;
+			InitLogger(activity);
 			Configuration = ClientConfiguration.Load(Path.Combine(PathConfiguration.MainPath, "MobileSMARTS.config"));
 		}
 

@@ -1,32 +1,49 @@
-using System;
+using Android.Content;
+using Android.Widget;
+using Alnotor.Barcoding;
+using Alnotor.CompactForms;
 
 namespace Alnotor.Warehouse.Compact.Camera
 {
-	public class Device
+	public class Device : BroadcastReceiver
 	{
-		public static Device Current { get; private set; }
+		TextView _preview;
+
+		public static Device Current { get; internal set; }
 
 		public bool IsShowing { get; private set; }
 		public bool IsTurnedOn { get; private set; }
 
 		public void TurnOn()
 		{
-			throw new NotImplementedException("issue 6");
+			IsTurnedOn = true;
 		}
 
 		public void TurnOff()
 		{
-			throw new NotImplementedException("issue 6");
+			IsTurnedOn = false;
 		}
 
 		public void ShowCameraPreviewUI()
 		{
-			throw new NotImplementedException("issue 6");
+			IsShowing = true;
+			FormStack.InvokeIfNeeded(() =>
+			{
+				_preview = new TextView(Common.Context) { Text = LR.Get("Камера: наведите на штрихкод") };
+				FormStack.OwnerForm.FormLayout.AddView(_preview);
+			});
 		}
 
 		public void HideCameraPreviewUI()
 		{
-			throw new NotImplementedException("issue 6");
+			IsShowing = false;
+			FormStack.InvokeIfNeeded(() => FormStack.OwnerForm.FormLayout.RemoveView(_preview));
+		}
+
+		public override void OnReceive(Context context, Intent intent)
+		{
+			if (IsShowing && IsTurnedOn)
+				CommonDevice.Current.Read(intent.GetStringExtra(MobileComputer.ScanExtra));
 		}
 	}
 
@@ -34,12 +51,26 @@ namespace Alnotor.Warehouse.Compact.Camera
 	{
 		public static void Create()
 		{
-			throw new NotImplementedException("issue 6");
+			if (Device.Current != null || !FormStack.OwnerForm.CheckHavePermission(Android.Manifest.Permission.Camera))
+				return;
+			Device.Current = new Device();
+			Common.Context.RegisterReceiver(Device.Current, new IntentFilter(MobileComputer.ScanAction));
+			FloatingActionButton.Default.FloatingButtonClick += (s, e) => GlobalCameraClick();
 		}
 
 		public static void GlobalCameraClick()
 		{
-			throw new NotImplementedException("issue 6");
+			var camera = Device.Current;
+			if (camera.IsShowing)
+			{
+				camera.HideCameraPreviewUI();
+				camera.TurnOff();
+			}
+			else
+			{
+				camera.TurnOn();
+				camera.ShowCameraPreviewUI();
+			}
 		}
 	}
 }

@@ -29,6 +29,13 @@ namespace Alnotor.Warehouse.Compact.Forms
 			var quick = FormStack.Session.GetBoolean("QuickRun");
 			FormStack.Session["QuickRun"] = null;
 			FormStack.Session["OpenedDocumentId"] = null;
+			var owner = FormStack.OwnerForm;
+			if (!owner.IsHardScannerPresent)
+			{
+				owner.InitGlobalCameraScannerIfNeed();
+				if (owner.HasCamera)
+					owner.ShowFloatingButton();
+			}
 			if (quick && id != null)
 			{
 				var document = DocumentStorage.Load(id, FormStack.Session.GetString("OpenedDocumentTypeName"));

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Net;
 using Android.App;
 using Android.Content;
 using Alnotor.Barcoding;
@@ -34,7 +36,20 @@ namespace Alnotor.Warehouse.Compact.Plugins
 
 		public static bool DeployFromUrl(string fileName, Activity activity)
 		{
-			throw new NotImplementedException("issue 6");
+			try
+			{
+				var target = Path.Combine(MainApp.LaunchDirectory, "Updates", fileName);
+				Directory.CreateDirectory(Path.GetDirectoryName(target));
+				using (var client = new WebClient())
+					client.DownloadFile(new Uri(new Uri(MainApp.Configuration["update"]["url"]), fileName), target);
+				AndroidOps.Install(activity, target);
+				return true;
+			}
+			catch (Exception ex)
+			{
+				Log.Write(LR.Get("Не удалось скачать плагин ") + fileName, ex);
+				return false;
+			}
 		}
 	}
 

@@ -152,8 +152,12 @@ namespace Alnotor.Barcoding
 
 		public void OnScan(string barcode)
 		{
-			if (!Scanner.IsTurnedOn)
-				return;
+			if (Scanner.IsTurnedOn)
+				Read(barcode);
+		}
+
+		public void Read(string barcode)
+		{
 			var e = new ScanEventArgs(barcode);
 			PreviewScan?.Invoke(this, e);
 			if (!e.Handled && FormStack.TopForm != null)
