@@ -56,7 +56,7 @@ namespace MobileSMARTS.Tests
 		{
 			using (var t = new Terminal(Terminal.NewData(), "-a", View, "-d", "mobilesmarts://127.0.0.1:" + _port + "/b1"))
 			{
-				t.WaitFor("[1] Приёмка b1");
+				t.WaitFor("] Приёмка b1");
 				Assert.Contains("<MSServerAddress>127.0.0.1:" + _port + "</MSServerAddress>", Description(t, "b1"));
 			}
 		}
@@ -69,12 +69,12 @@ namespace MobileSMARTS.Tests
 			Terminal.AddBase(data, "two", "two", Configuration("Приёмка two"));
 			using (var first = new Terminal(data, "-a", "com.alnotor.mobilesmarts", "-e", "AppId=two", "-e", "SetAutoRun=true"))
 			{
-				first.WaitFor("[1] Приёмка two");
+				first.WaitFor("] Приёмка two");
 				first.Send("quit");
 				first.WaitExit();
 				using (var next = new Terminal(data))
 				{
-					next.WaitFor("[1] Приёмка two");
+					next.WaitFor("] Приёмка two");
 					next.Send("crash");
 					next.WaitFor("(restart");
 				}
@@ -88,7 +88,7 @@ namespace MobileSMARTS.Tests
 			Terminal.AddBase(data, "old", "b1", null);
 			using (var t = new Terminal(data, "-a", View, "-d", "mobilesmarts://127.0.0.1:" + _port + "/b1"))
 			{
-				t.WaitFor("[1] Приёмка b1");
+				t.WaitFor("] Приёмка b1");
 				Assert.Contains("<MSServerAddress>127.0.0.1:" + _port + "</MSServerAddress>", Description(t, "old"));
 				Assert.False(Directory.Exists(Path.Combine(t.MainPath, "Documents", "b1")));
 			}
@@ -99,7 +99,7 @@ namespace MobileSMARTS.Tests
 		{
 			using (var t = new Terminal(Terminal.NewData(), "-a", View, "-d", "mobilesmarts://127.0.0.1:" + _down + ",127.0.0.1:" + _port + "/b2"))
 			{
-				t.WaitFor("[1] Приёмка b2");
+				t.WaitFor("] Приёмка b2");
 				Assert.Contains("<MSServerAddress>127.0.0.1:" + _port + "</MSServerAddress>", Description(t, "b2"));
 			}
 		}

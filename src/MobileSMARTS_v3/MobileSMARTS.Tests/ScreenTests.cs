@@ -26,15 +26,20 @@ namespace MobileSMARTS.Tests
 			var data = Terminal.NewData();
 			Terminal.Write(data, Config, "<configuration><style ScreenOrientation=\"Landscape\" /></configuration>");
 			using (var t = new Terminal(data))
-				Assert.Contains("| side panel", t.WaitFor("## Вход"));
+			{
+				var screen = t.WaitFor("## Вход");
+				Assert.Contains("| side panel", screen);
+				Assert.Contains("] Назад", screen);
+			}
 			data = Terminal.NewData();
 			Terminal.Write(data, Prefs, "<map><int name=\"leftPanelbehavior\" value=\"2\" /></map>");
-			Terminal.Write(data, Config, "<configuration><style ScreenOrientation=\"Landscape\" ShowActionBar=\"false\" /></configuration>");
+			Terminal.Write(data, Config, "<configuration><style ScreenOrientation=\"Landscape\" ShowActionBar=\"false\" HideBottomBar=\"true\" /></configuration>");
 			using (var t = new Terminal(data))
 			{
-				var screen = t.WaitFor("[3] Войти");
+				var screen = t.WaitFor("] Войти");
 				Assert.DoesNotContain("side panel", screen);
 				Assert.DoesNotContain("##", screen);
+				Assert.DoesNotContain("Назад", screen);
 			}
 		}
 

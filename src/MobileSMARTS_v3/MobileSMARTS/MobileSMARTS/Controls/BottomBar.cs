@@ -11,6 +11,11 @@ namespace Alnotor.Warehouse.Compact.Controls
 		{
 			_rfid = new TextView(context);
 			AddView(_rfid);
+			if (!MainApp.ShowBottomPanel)
+				return;
+			var back = new Button(context) { Text = LR.Get("Назад") };
+			back.Click += (s, e) => ((Android.App.Activity)context).OnBackPressed();
+			AddView(back);
 		}
 
 		public void ShowRfidPicture(int level)
