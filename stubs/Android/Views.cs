@@ -410,9 +410,19 @@ namespace Android.Widget
 			{
 			}
 
+			internal bool AtBottom { get; private set; }
+
 			public void AddRule(LayoutRules verb, int anchor = -1)
 			{
+				AtBottom |= verb == LayoutRules.AlignParentBottom;
 			}
+		}
+
+		internal override void Render(Screen screen)
+		{
+			foreach (var child in Snapshot().OrderBy(c => c.LayoutParameters is LayoutParams && ((LayoutParams)c.LayoutParameters).AtBottom))
+				if (child.Visibility == ViewStates.Visible)
+					child.Render(screen);
 		}
 	}
 
