@@ -101,11 +101,15 @@ namespace MobileSMARTS.Tests
 		}
 
 		[Fact]
-		public void UnknownZebraIsHardwareScanner()
+		public void UnknownZebraIsHardwareScannerTurnedOnAndOff()
 		{
 			using (var t = new Terminal(Terminal.NewData(), "--manufacturer", "zebra technologies", "--model", "tc99"))
 			{
 				t.WaitFor("## Вход");
+				t.Tap("Сканер: вкл");
+				t.Send("scan Кладовщик");
+				Assert.Contains("] Сканер: выкл", t.WaitFor("## Вход"));
+				t.Tap("Сканер: выкл");
 				t.Send("scan Кладовщик");
 				t.WaitFor("## Выбор склада");
 				Assert.Contains("Device: ZebraMobileComputer", t.Log);
