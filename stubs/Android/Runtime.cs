@@ -481,8 +481,15 @@ namespace Android.Runtime
 		[DllImport("libc", SetLastError = true)]
 		static extern int execv(string path, string[] argv);
 
+		[DllImport("libc")]
+		static extern void _exit(int code);
+
+		static int _exiting;
+
 		internal static void Exit(int code)
 		{
+			if (System.Threading.Interlocked.Exchange(ref _exiting, 1) == 1)
+				System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
 			Write("(exit " + code + ")");
 			if (Alarm != null)
 			{
@@ -498,7 +505,7 @@ namespace Android.Runtime
 				Write("(restart " + Alarm + ")");
 				execv("/proc/self/exe", args.ToArray());
 			}
-			System.Environment.Exit(code);
+			_exit(code);
 		}
 	}
 }
