@@ -4,6 +4,7 @@ using System.Linq;
 using Android.App;
 using Android.Content;
 using Alnotor.CompactForms;
+using Alnotor.CompactForms.CrashDetect;
 using Alnotor.Infrastructure;
 using Alnotor.Warehouse.Compact.Config;
 
@@ -112,6 +113,7 @@ namespace Alnotor.Warehouse.Compact
 
 		public static void Resume()
 		{
+			CrashDetector.OnApplicationRunning();
 		}
 
 		public static void RegisterDeviceId()

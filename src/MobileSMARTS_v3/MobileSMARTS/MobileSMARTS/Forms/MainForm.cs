@@ -1,3 +1,4 @@
+using System.Threading;
 using Android.Views;
 using Android.Widget;
 using Alnotor.CompactForms;
@@ -6,6 +7,8 @@ namespace Alnotor.Warehouse.Compact.Forms
 {
 	public class MainForm : Form
 	{
+		const int CheckUpdateItem = 1;
+		static bool _updateChecked;
 		readonly TextView _barcode;
 
 		public MainForm()
@@ -29,12 +32,29 @@ namespace Alnotor.Warehouse.Compact.Forms
 			var quick = FormStack.Session.GetBoolean("QuickRun");
 			FormStack.Session["QuickRun"] = null;
 			FormStack.Session["OpenedDocumentId"] = null;
+			if (!_updateChecked)
+			{
+				_updateChecked = true;
+				ThreadPool.QueueUserWorkItem(x => CheckUpdate.Check(true));
+			}
 			if (quick && id != null)
 			{
 				var document = DocumentStorage.Load(id, FormStack.Session.GetString("OpenedDocumentTypeName"));
 				if (document != null)
 					Open(document);
 			}
+		}
+
+		protected internal override void OnCreateMenu(IMenu menu)
+		{
+			menu.Add(0, CheckUpdateItem, 0, LR.Get("Проверить обновления"));
+		}
+
+		protected internal override bool OnMenuItemSelected(int itemId)
+		{
+			if (itemId == CheckUpdateItem)
+				ThreadPool.QueueUserWorkItem(x => CheckUpdate.Check(false));
+			return itemId == CheckUpdateItem;
 		}
 
 		protected internal override void OnScan(string barcode)

@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Xml.Serialization;
+using Alnotor.Infrastructure;
 
 namespace Alnotor.Licensing
 {
@@ -16,7 +19,18 @@ namespace Alnotor.Licensing
 	{
 		public static List<LicenseInfo> GetOutdatedLicsIfAvailable()
 		{
-			throw new NotImplementedException("issue 8");
+			var file = Path.Combine(PathConfiguration.MainPath, "Licenses.xml");
+			try
+			{
+				if (File.Exists(file))
+					using (var stream = File.OpenRead(file))
+						return ((List<LicenseInfo>)new XmlSerializer(typeof(List<LicenseInfo>)).Deserialize(stream)).FindAll(l => l.SupportUntilDate < DateTime.Now);
+			}
+			catch (Exception ex)
+			{
+				Log.Write(LR.Get("Ошибка чтения лицензий"), ex);
+			}
+			return new List<LicenseInfo>();
 		}
 	}
 }

@@ -1,6 +1,9 @@
 using System;
+using System.IO;
 using Android.App;
+using Android.Content;
 using Android.OS;
+using Alnotor.Infrastructure;
 
 namespace Alnotor.CompactForms.CrashDetect
 {
@@ -8,18 +11,40 @@ namespace Alnotor.CompactForms.CrashDetect
 	{
 		public static event EventHandler CrashLogsSendingCompleteOrCanceled;
 
+		static string Marker
+		{
+			get { return Path.Combine(PathConfiguration.MainPath, "running"); }
+		}
+
 		public static bool IsCrashedPreviously(Activity activity)
 		{
-			return false;
+			return activity.Intent.GetBooleanExtra("crash", false) || File.Exists(Marker);
 		}
 
 		public static void AskAndSendCrashLogsIfNeed(MainActivity activity, Bundle bundle)
 		{
-			throw new NotImplementedException("issue 8");
+			MessageBox.Show(LR.Get("Приложение было завершено аварийно. Отправить журналы разработчикам?"), LR.Get("Ошибка"), MessageBoxButtons.YesNo, null, r =>
+			{
+				if (r == DialogResult.Yes)
+				{
+					activity.DumpLogcat();
+					activity.StartActivity(new Intent(Intent.ActionSend)
+						.PutExtra(Intent.ExtraStream, Android.Net.Uri.Parse("file://" + Log.FileName))
+						.PutExtra(Intent.ExtraText, Path.Combine(PathConfiguration.MainPath, "logcat.log")));
+				}
+				CrashLogsSendingCompleteOrCanceled?.Invoke(bundle, EventArgs.Empty);
+			});
+		}
+
+		public static void OnApplicationRunning()
+		{
+			File.WriteAllText(Marker, "");
 		}
 
 		public static void OnApplicationClosing(Activity activity)
 		{
+			if (File.Exists(Marker))
+				File.Delete(Marker);
 		}
 	}
 }
