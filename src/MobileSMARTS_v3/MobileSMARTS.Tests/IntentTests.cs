@@ -1,8 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using Alnotor.Warehouse.Compact.Services;
 using Xunit;
 
@@ -12,8 +10,8 @@ namespace MobileSMARTS.Tests
 	{
 		const string View = "android.intent.action.VIEW";
 		readonly string _folder = Path.Combine(Path.GetTempPath(), "srv-" + Guid.NewGuid().ToString("N"));
-		readonly int _port = FreePort();
-		readonly int _down = FreePort();
+		readonly int _port = Terminal.FreePort();
+		readonly int _down = Terminal.FreePort();
 		readonly Process _server;
 
 		public IntentTests()
@@ -24,26 +22,12 @@ namespace MobileSMARTS.Tests
 				File.WriteAllText(Path.Combine(_folder, b + ".xml"), "<AppInstanceInfo><Id>" + b + "</Id><Name>Склад " + b + "</Name><AppTypeId>MobileSMARTS.Warehouse</AppTypeId></AppInstanceInfo>");
 				File.WriteAllText(Path.Combine(_folder, b, "Configuration.xml"), Configuration("Приёмка " + b));
 			}
-			_server = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MobileSMARTS.Server.exe") + "\" " + _port + " \"" + _folder + "\"")
-			{
-				UseShellExecute = false,
-				RedirectStandardOutput = true,
-			});
-			Assert.Equal("listening", _server.StandardOutput.ReadLine());
+			_server = Terminal.StartServer(_port, _folder);
 		}
 
 		static string Configuration(string documentType)
 		{
 			return "<Configuration><Users><User Id=\"1\" Name=\"Оператор\" Password=\"\" Group=\"g\"><WarehouseId>1</WarehouseId></User></Users><Warehouses><Warehouse Id=\"1\" Name=\"Склад\" /></Warehouses><Groups><Group Name=\"g\"><DocumentType Name=\"" + documentType + "\" /></Group></Groups></Configuration>";
-		}
-
-		static int FreePort()
-		{
-			var listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			return port;
 		}
 
 		static string Description(Terminal t, string folder)

@@ -134,6 +134,8 @@ namespace MobileSMARTS.Tests
 				t.WaitFor("Документ «Приход» открыт");
 				t.Send("back");
 				t.WaitFor("## Магазин");
+				t.Send("quit");
+				t.WaitExit();
 			}
 			File.WriteAllText(state, Regex.Replace(saved, "StateTime=\\d+", "StateTime=" + DateTime.Now.AddMinutes(-21).Ticks));
 			using (var t = new Terminal(data))

@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -68,6 +70,23 @@ namespace MobileSMARTS.Tests
 			if (granted)
 				File.WriteAllLines(Path.Combine(data, "app", "permissions"), Permissions);
 			return data;
+		}
+
+		public static int FreePort()
+		{
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			return port;
+		}
+
+		public static Process StartServer(int port, string folder)
+		{
+			var server = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MobileSMARTS.Server.exe") + "\" " + port + " \"" + folder + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
+			if (server.StandardOutput.ReadLine() != "listening")
+				throw new InvalidOperationException("the server stand-in did not start");
+			return server;
 		}
 
 		public static void Write(string data, string file, string text)

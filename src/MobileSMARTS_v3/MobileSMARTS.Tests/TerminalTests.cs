@@ -1,8 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using Xunit;
 
 namespace MobileSMARTS.Tests
@@ -48,17 +46,12 @@ namespace MobileSMARTS.Tests
 			Directory.CreateDirectory(folder);
 			var apk = "com.alnotor.android.MobileSMARTS.v3.Datalogic.apk";
 			File.WriteAllText(Path.Combine(folder, apk), "apk");
-			var listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			var server = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MobileSMARTS.Server.exe") + "\" " + port + " \"" + folder + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
+			var port = Terminal.FreePort();
+			var server = Terminal.StartServer(port, folder);
 			try
 			{
-				Assert.Equal("listening", server.StandardOutput.ReadLine());
 				var data = Terminal.NewData();
-				Directory.CreateDirectory(Path.Combine(data, "sdcard", "MobileSMARTS"));
-				File.WriteAllText(Path.Combine(data, "sdcard", "MobileSMARTS", "MobileSMARTS.config"), "<configuration><update url=\"http://127.0.0.1:" + port + "/versions.xml\" /></configuration>");
+				Terminal.Write(data, "sdcard/MobileSMARTS/MobileSMARTS.config", "<configuration><update url=\"http://127.0.0.1:" + port + "/versions.xml\" /></configuration>");
 				using (var t = new Terminal(data, Datalogic))
 				{
 					t.WaitFor("требуется скачать плагин " + apk);

@@ -1,9 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Reflection;
 using System.Threading;
 using Xunit;
 
@@ -12,17 +9,12 @@ namespace MobileSMARTS.Tests
 	public class UpdateAndCrashTests : IDisposable
 	{
 		readonly string _site = Terminal.NewData(false);
+		readonly int _port = Terminal.FreePort();
 		readonly Process _server;
-		readonly int _port;
 
 		public UpdateAndCrashTests()
 		{
-			var free = new TcpListener(IPAddress.Loopback, 0);
-			free.Start();
-			_port = ((IPEndPoint)free.LocalEndpoint).Port;
-			free.Stop();
-			_server = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MobileSMARTS.Server.exe") + "\" " + _port + " \"" + _site + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
-			Assert.Equal("listening", _server.StandardOutput.ReadLine());
+			_server = Terminal.StartServer(_port, _site);
 		}
 
 		public void Dispose()
@@ -37,10 +29,9 @@ namespace MobileSMARTS.Tests
 			if (apkSize > 0)
 				File.WriteAllBytes(Path.Combine(_site, "app.apk"), new byte[apkSize]);
 			var data = Terminal.NewData();
-			var main = Directory.CreateDirectory(Path.Combine(data, "sdcard", "MobileSMARTS")).FullName;
-			File.WriteAllText(Path.Combine(main, "MobileSMARTS.config"), "<configuration><update url=\"http://127.0.0.1:" + _port + "/update.xml\" /></configuration>");
+			Terminal.Write(data, "sdcard/MobileSMARTS/MobileSMARTS.config", "<configuration><update url=\"http://127.0.0.1:" + _port + "/update.xml\" /></configuration>");
 			if (declined != null)
-				File.WriteAllText(Path.Combine(data, "app", "shared_prefs.xml"), "<map><string name=\"LastCheckUpdateVersion\">" + declined + "</string></map>");
+				Terminal.Write(data, "app/shared_prefs.xml", "<map><string name=\"LastCheckUpdateVersion\">" + declined + "</string></map>");
 			return data;
 		}
 
@@ -138,17 +129,14 @@ namespace MobileSMARTS.Tests
 		[Fact]
 		public void ProcessKilledFromOutsideBringsOfferAtNextStart()
 		{
-			using (var t = new Terminal(Terminal.NewData()))
-			{
+			var data = Terminal.NewData();
+			using (var t = new Terminal(data))
 				Login(t);
-				((Process)typeof(Terminal).GetField("_process", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(t)).Kill();
-				t.WaitExit();
-				using (var next = new Terminal(t.Data))
-				{
-					next.WaitFor("Отправить журналы разработчикам?");
-					next.Tap("Нет");
-					next.WaitFor("## Вход");
-				}
+			using (var t = new Terminal(data))
+			{
+				t.WaitFor("Отправить журналы разработчикам?");
+				t.Tap("Нет");
+				t.WaitFor("## Вход");
 			}
 		}
 
