@@ -32,11 +32,11 @@ namespace Alnotor.Warehouse.Compact
 		public static void Check(bool silent)
 		{
 			string url = MainApp.Configuration["update"]["url"];
-			if (String.IsNullOrEmpty(url))
-				return;
 			SoftwareVersionDescription[] list;
 			try
 			{
+				if (String.IsNullOrEmpty(url))
+					throw new InvalidOperationException(LR.Get("Не задан адрес обновлений"));
 				using (var client = new WebClient { Encoding = Encoding.UTF8 })
 					list = (SoftwareVersionDescription[])new XmlSerializer(typeof(SoftwareVersionDescription[])).Deserialize(new StringReader(client.DownloadString(url)));
 			}
