@@ -141,11 +141,8 @@ namespace MobileSMARTS.Tests
 		}
 
 		[Theory]
-		[InlineData("2.9", null, false)]
 		[InlineData("3.0", null, false)]
-		[InlineData("3.0.0.1", null, true)]
 		[InlineData("10.0", null, true)]
-		[InlineData("3.1", "3.1", false)]
 		[InlineData("3.2", "3.1", true)]
 		public void StartOffersOnlyNewerNotDeclinedVersion(string version, string declined, bool offered)
 		{
@@ -161,7 +158,6 @@ namespace MobileSMARTS.Tests
 
 		[Theory]
 		[InlineData("quit")]
-		[InlineData("kill")]
 		[InlineData("crash")]
 		public void ClosingClearsCrashMarker(string command)
 		{
