@@ -134,14 +134,6 @@ namespace Android.OS
 
 	public class Handler : Java.Lang.Object
 	{
-		public Handler()
-		{
-		}
-
-		public Handler(Looper looper)
-		{
-		}
-
 		public bool Post(System.Action action)
 		{
 			Host.Post(action);

@@ -225,7 +225,6 @@ namespace Android.Views
 		bool HasSubMenu { get; }
 		bool IsVisible { get; }
 		IMenuItem SetIcon(Drawable icon);
-		IMenuItem SetIcon(int iconRes);
 		IMenuItem SetVisible(bool visible);
 		void SetShowAsAction(ShowAsAction action);
 	}
@@ -287,11 +286,6 @@ namespace Android.Views
 		public IMenuItem SetIcon(Drawable icon)
 		{
 			Icon = icon;
-			return this;
-		}
-
-		public IMenuItem SetIcon(int iconRes)
-		{
 			return this;
 		}
 
@@ -491,17 +485,6 @@ namespace Android.Widget
 		public void SetImageBitmap(Bitmap bitmap)
 		{
 			Bitmap = bitmap;
-		}
-
-		public void SetImageDrawable(Drawable drawable)
-		{
-			var b = drawable as BitmapDrawable;
-			Bitmap = b == null ? null : b.Bitmap;
-		}
-
-		public void SetImageResource(int id)
-		{
-			Bitmap = BitmapFactory.DecodeResource(null, id);
 		}
 
 		internal override void Render(Screen screen)
