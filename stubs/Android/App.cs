@@ -85,10 +85,7 @@ namespace Android.App
 
 		public void RunOnUiThread(System.Action action)
 		{
-			if (Host.IsUiThread)
-				action();
-			else
-				Host.Post(action);
+			Host.OnUi(action);
 		}
 
 		public void Finish()

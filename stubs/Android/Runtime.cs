@@ -272,7 +272,7 @@ namespace Android.Runtime
 			new System.Threading.Timer(_ => Post(action), null, delayMillis, System.Threading.Timeout.Infinite);
 		}
 
-		static void OnUi(System.Action action)
+		internal static void OnUi(System.Action action)
 		{
 			if (IsUiThread)
 				action();
