@@ -184,6 +184,11 @@ namespace Android.App
 		{
 		}
 
+		public virtual bool DispatchKeyEvent(KeyEvent e)
+		{
+			return false;
+		}
+
 		public virtual bool DispatchTouchEvent(MotionEvent ev)
 		{
 			ev.Target.Pressed = ev.Action == MotionEventActions.Down;
@@ -312,6 +317,29 @@ namespace Android.App
 				if (ButtonTexts[i] != null)
 					screen.Target(ButtonTexts[i], () => Press(which));
 			}
+		}
+	}
+
+	public class StatusBarManager : Java.Lang.Object
+	{
+		internal static readonly StatusBarManager Instance = new StatusBarManager();
+
+		public class Service : Java.Lang.Object
+		{
+			bool _hardKeyboard;
+
+			public void setHardKeyboardEnabled(Java.Lang.Boolean enabled)
+			{
+				if (_hardKeyboard != enabled.Value)
+					Host.Event("hard keyboard " + ((_hardKeyboard = enabled.Value) ? "on" : "off"));
+			}
+		}
+
+		readonly Service _service = new Service();
+
+		public Service getService()
+		{
+			return _service;
 		}
 	}
 

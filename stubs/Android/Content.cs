@@ -83,7 +83,8 @@ namespace Android.Content
 		public void UnregisterReceiver(BroadcastReceiver receiver)
 		{
 			lock (Host.Receivers)
-				Host.Receivers.RemoveAll(r => r.Item1 == receiver);
+				if (Host.Receivers.RemoveAll(r => r.Item1 == receiver) == 0)
+					throw new Java.Lang.RuntimeException("IllegalArgumentException: Receiver not registered: " + receiver);
 		}
 
 		public void SendBroadcast(Intent intent)
@@ -93,7 +94,7 @@ namespace Android.Content
 
 		public Java.Lang.Object GetSystemService(string name)
 		{
-			return name == AlarmService ? App.AlarmManager.Instance : null;
+			return name == AlarmService ? App.AlarmManager.Instance : name == StatusBarService ? App.StatusBarManager.Instance : (Java.Lang.Object)null;
 		}
 	}
 
@@ -245,6 +246,12 @@ namespace Android.Content
 
 		public string PackageName { get; }
 		public string ClassName { get; }
+	}
+
+	[AttributeUsage(AttributeTargets.Class)]
+	public class BroadcastReceiverAttribute : Attribute
+	{
+		public bool Enabled { get; set; }
 	}
 
 	public abstract class BroadcastReceiver : Java.Lang.Object

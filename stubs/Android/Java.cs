@@ -125,7 +125,7 @@ namespace Java.Lang
 
 		public Reflect.Method[] GetDeclaredMethods()
 		{
-			return _type.GetMethods(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.DeclaredOnly)
+			return _type.GetMethods(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)
 				.Where(m => char.IsLower(m.Name[0])).Select(m => new Reflect.Method(m)).ToArray();
 		}
 
@@ -223,7 +223,7 @@ namespace Java.Lang.Reflect
 		public Object Invoke(Object obj, params Object[] args)
 		{
 			var values = args.Select(a => a is String ? a.ToString() : (object)a).ToArray();
-			var result = _method.Invoke(null, values);
+			var result = _method.Invoke(_method.IsStatic ? null : obj, values);
 			return result is string ? new String((string)result) : result as Object;
 		}
 	}

@@ -59,6 +59,7 @@ namespace Android.Runtime
 	{
 		internal readonly List<string> Lines = new List<string>();
 		internal readonly List<Tuple<System.Action, View>> Targets = new List<Tuple<System.Action, View>>();
+		internal int Modal;
 
 		internal void Line(string text)
 		{
@@ -128,7 +129,7 @@ namespace Android.Runtime
 				state = Bundle.Load(StateFile);
 				File.Delete(StateFile);
 			}
-			Post(() => StartActivity(intent, state));
+			Post(() => Start(intent, state));
 			new System.Threading.Thread(ReadCommands) { IsBackground = true }.Start();
 			while (true)
 			{
@@ -178,8 +179,14 @@ namespace Android.Runtime
 		static void Command(string command)
 		{
 			var parts = command.Split(new[] { ' ' }, 3);
-			int n;
+			var n = 0;
 			var target = parts.Length > 1 && int.TryParse(parts[1], out n) && _shown != null && n >= 1 && n <= _shown.Targets.Count ? _shown.Targets[n - 1] : null;
+			if (target != null && n <= _shown.Modal && Dialogs.Count > 0)
+			{
+				Write("(a dialog is open)");
+				return;
+			}
+			Keycode key;
 			switch (parts[0])
 			{
 				case "tap":
@@ -204,6 +211,17 @@ namespace Android.Runtime
 					}
 					else if (Top != null)
 						Top.OnBackPressed();
+					break;
+				case "key":
+					if (Dialogs.Count > 0)
+						Write("(a dialog is open)");
+					else if (parts.Length < 2 || !Enum.TryParse(parts[1], out key))
+						Write("(no such key)");
+					else
+					{
+						Top.DispatchKeyEvent(new KeyEvent(KeyEventActions.Down, key));
+						Top.DispatchKeyEvent(new KeyEvent(KeyEventActions.Up, key));
+					}
 					break;
 				case "scan":
 					SendBroadcast(new Intent(Launcher.ScanAction).PutExtra(Launcher.ScanExtra, command.Substring(5)));
@@ -235,7 +253,7 @@ namespace Android.Runtime
 					Exit(0);
 					break;
 				default:
-					Write("(commands: tap N, type N TEXT, back, scan DATA, rotate, kill, crash, quit)");
+					Write("(commands: tap N, type N TEXT, back, key NAME, scan DATA, rotate, kill, crash, quit)");
 					break;
 			}
 		}
@@ -278,6 +296,20 @@ namespace Android.Runtime
 				action();
 			else
 				Post(action);
+		}
+
+		static void Start(Intent intent, Bundle state)
+		{
+			var receivers = _app.GetTypes().Where(t => t.GetCustomAttribute<BroadcastReceiverAttribute>() != null && t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(intent.Action))).ToArray();
+			if (receivers.Length == 0)
+			{
+				StartActivity(intent, state);
+				return;
+			}
+			foreach (var type in receivers)
+				((BroadcastReceiver)Activator.CreateInstance(type)).OnReceive(AppContext, intent);
+			if (Top == null)
+				Exit(0);
 		}
 
 		internal static void StartActivity(Intent intent, Bundle state = null)
@@ -463,6 +495,8 @@ namespace Android.Runtime
 				screen.Line("== " + top.GetType().Name + " " + top.RequestedOrientation + " " + Metrics.WidthPixels + "x" + Metrics.HeightPixels);
 				if (top.ContentView != null)
 					top.ContentView.Render(screen);
+				if (Dialogs.Count > 0)
+					screen.Modal = screen.Targets.Count;
 				foreach (var dialog in Dialogs.ToArray())
 					dialog.Render(screen);
 			}

@@ -52,6 +52,24 @@ namespace Android.Views
 		Up = 1,
 	}
 
+	public enum KeyEventActions
+	{
+		Down = 0,
+		Up = 1,
+	}
+
+	public class KeyEvent : Java.Lang.Object
+	{
+		public KeyEvent(KeyEventActions action, Keycode code)
+		{
+			Action = action;
+			KeyCode = code;
+		}
+
+		public KeyEventActions Action { get; }
+		public Keycode KeyCode { get; }
+	}
+
 	public class MotionEvent : Java.Lang.Object
 	{
 		internal MotionEvent(MotionEventActions action, View target)

@@ -25,7 +25,7 @@ namespace MobileSMARTS.Tests
 			_server = Terminal.StartServer(_port, _folder);
 		}
 
-		static string Configuration(string documentType)
+		internal static string Configuration(string documentType)
 		{
 			return "<Configuration><Users><User Id=\"1\" Name=\"Оператор\" Password=\"\" Group=\"g\"><WarehouseId>1</WarehouseId></User></Users><Warehouses><Warehouse Id=\"1\" Name=\"Склад\" /></Warehouses><Groups><Group Name=\"g\"><DocumentType Name=\"" + documentType + "\" /></Group></Groups></Configuration>";
 		}
@@ -62,6 +62,21 @@ namespace MobileSMARTS.Tests
 					next.Send("crash");
 					next.WaitFor("(restart");
 				}
+			}
+		}
+
+		[Fact]
+		public void IntentDocumentOpensAfterLoginAndGoesBackToCaller()
+		{
+			const string document = "<Document><Id>d1</Id><DocumentTypeName>Приход</DocumentTypeName></Document>";
+			using (var t = new Terminal(Terminal.NewData(), "-a", "com.alnotor.mobilesmarts", "-e", "AppId=demo", "-e", "IntentDocument=" + document, "-e", "IntentReply=com.example.Reply"))
+			{
+				t.Type("Пользователь", "Кладовщик");
+				t.Tap("Войти");
+				t.Tap("Магазин");
+				t.WaitFor("Документ «Приход» открыт");
+				t.Send("back");
+				t.WaitFor("(start activity com.example/com.example.Reply IntentDocument=" + document + ")");
 			}
 		}
 

@@ -102,14 +102,37 @@ namespace MobileSMARTS.Tests
 		public void ChangeAppReturnsToBaseChoice()
 		{
 			var data = Terminal.NewData();
-			Terminal.AddBase(data, "A", "a", Handlers("OnStartHandler=\"Change\"", "<Operation Name=\"Change\"><Action Session=\"ChangeApp\" Value=\"true\" /><Action Session=\"EndApp\" Value=\"true\" /></Operation>"));
-			Terminal.AddBase(data, "B", "b", BaseTests.OneUser("Склад B"));
+			Terminal.AddBase(data, "A", "a", Handlers("OnExitHandler=\"Bye\"", Say("Bye", "До свидания")));
+			Terminal.AddBase(data, "B", "b", IntentTests.Configuration("Приход B"));
 			using (var t = new Terminal(data))
 			{
 				t.Tap("A");
+				t.Tap("Сменить базу");
+				t.WaitFor("До свидания");
+				t.Tap("Далее");
 				t.WaitFor("## Выбор базы");
 				t.Tap("B");
-				t.WaitFor("## Склад B");
+				t.Tap("Приход B");
+				t.WaitFor("Документ «Приход B» открыт");
+				t.Send("back");
+				t.Tap("Приход B");
+				t.WaitFor("Документ «Приход B» открыт");
+			}
+		}
+
+		[Fact]
+		public void LoginHandlerLogsInScannedUser()
+		{
+			var data = Terminal.NewData();
+			Terminal.AddBase(data, "S", "s", Handlers("OnLoginHandler=\"Badge\"", "<Operation Name=\"Badge\"><Action Interactive=\"true\" Message=\"Отсканируйте бейдж\" Session=\"currentUser\" /></Operation>").Replace("</Users>", "<User Id=\"2\" Name=\"Второй\" /></Users>"));
+			using (var t = new Terminal(data, "--manufacturer", "zebra technologies", "--model", "tc20"))
+			{
+				t.WaitFor("Отсканируйте бейдж");
+				t.Send("scan 9");
+				t.WaitFor("(toast Пользователь не выбран)");
+				t.WaitFor("Отсканируйте бейдж");
+				t.Send("scan 1");
+				t.WaitFor("## Склад");
 			}
 		}
 

@@ -63,11 +63,12 @@ namespace MobileSMARTS.Tests
 			var data = Terminal.NewData();
 			Terminal.Write(data, Prefs, "<map><int name=\"list\" value=\"20\" /></map>");
 			Terminal.Write(data, Config, "<configuration><android debug=\"true\" /></configuration>");
-			using (var t = new Terminal(data, "--manufacturer", "zebra technologies", "--model", "mc33"))
+			using (var t = new Terminal(data, "--manufacturer", "motorola solutions", "--model", "mc32n0", "--sdk", "19"))
 			{
 				var screen = t.WaitFor("Войти (20sp)");
-				Assert.Contains("Пользователь (12sp)", screen);
-				Assert.Contains("Model = mc33", t.Log);
+				Assert.Contains("Пользователь (8sp)", screen);
+				Assert.Contains("Model = mc32n0", t.Log);
+				Assert.Contains("(hard keyboard on)", t.Output);
 			}
 		}
 

@@ -17,7 +17,28 @@ namespace MobileSMARTS.Tests
 				}
 				t.WaitFor("== Splash");
 				t.WaitFor("## Вход");
+				Assert.DoesNotContain("hard keyboard", t.Output);
 			}
+		}
+
+		[Fact]
+		public void BootStartsAppOnlyWhenAutoRunIsSet()
+		{
+			var boot = new[] { "-a", "android.intent.action.BOOT_COMPLETED" };
+			using (var t = new Terminal(Terminal.NewData(), boot))
+			{
+				Assert.Equal(0, t.WaitExit());
+				Assert.DoesNotContain("== ", t.Output);
+			}
+			var data = Terminal.NewData();
+			using (var t = new Terminal(data, "-e", "SetAutoRun=true"))
+			{
+				t.WaitFor("## Вход");
+				t.Send("quit");
+				t.WaitExit();
+			}
+			using (var t = new Terminal(data, boot))
+				t.WaitFor("## Вход");
 		}
 
 		[Fact]

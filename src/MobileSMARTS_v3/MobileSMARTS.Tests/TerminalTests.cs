@@ -29,8 +29,27 @@ namespace MobileSMARTS.Tests
 				t.Tap("Основной склад");
 				t.Tap("Сканировать");
 				t.WaitFor("Камера");
+				t.Send("scan WIFI:T:WPA;P:PASS:1;;");
+				t.WaitFor("Штрихкод: WIFI:T:WPA;P:PASS:1;;");
 				t.Send("scan WIFI:S:cafe;T:WPA;P:pw;;");
 				t.WaitFor("Сеть: cafe");
+			}
+		}
+
+		[Fact]
+		public void TerminalEnterKeyLogsInAndEscapeActsAsBack()
+		{
+			var data = Terminal.NewData();
+			File.WriteAllText(Path.Combine(data, "apps.txt"), "com.alnotor.plugin.newland 1.0 alnotor.com.plugin.newlandn2sbarcodescanner\n");
+			using (var t = new Terminal(data, "--manufacturer", "alps", "--model", "simphone"))
+			{
+				t.WaitFor("] Войти");
+				t.Send("key Enter");
+				t.Type("Пользователь", "Кладовщик");
+				t.Send("key DpadCenter");
+				t.WaitFor("## Выбор склада");
+				t.Send("key Escape");
+				t.WaitFor("## Вход");
 			}
 		}
 	}

@@ -123,6 +123,7 @@ namespace MobileSMARTS.Tests
 				t.WaitFor("(start activity android.intent.action.SEND android.intent.extra.STREAM=file://" + Path.Combine(t.MainPath, "Log", "MobileSMARTS.log"));
 				t.WaitFor("## Вход");
 				Assert.True(File.Exists(Path.Combine(t.MainPath, "logcat.log")));
+				Assert.DoesNotContain("Ошибка создания файла logcat", t.Log);
 			}
 		}
 

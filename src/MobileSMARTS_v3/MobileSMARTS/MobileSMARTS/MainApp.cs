@@ -187,7 +187,15 @@ namespace Alnotor.Warehouse.Compact
 
 		public static void NotifyFileChanged(string fileName)
 		{
-			Context.SendBroadcast(new Intent("android.intent.action.MEDIA_SCANNER_SCAN_FILE", Android.Net.Uri.Parse("file://" + fileName)));
+			(Context ?? Application.Context).SendBroadcast(new Intent("android.intent.action.MEDIA_SCANNER_SCAN_FILE", Android.Net.Uri.Parse("file://" + fileName)));
+		}
+
+		public static void ReplyToIntent(Document document)
+		{
+			IsIntentWithDocument = false;
+			var reply = FormStack.Session.GetString("IntentReply");
+			if (!string.IsNullOrEmpty(reply))
+				Context.StartActivity(new Intent().SetComponent(new ComponentName(reply.Substring(0, Math.Max(0, reply.LastIndexOf('.'))), reply)).PutExtra("IntentDocument", DocumentStorage.ToXml(document)));
 		}
 	}
 }

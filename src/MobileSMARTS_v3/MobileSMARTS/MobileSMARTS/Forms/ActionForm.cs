@@ -8,6 +8,7 @@ namespace Alnotor.Warehouse.Compact.Forms
 		readonly Operation _operation;
 		readonly Document _document;
 		int _next;
+		Action _waiting;
 
 		public ActionForm()
 		{
@@ -28,21 +29,20 @@ namespace Alnotor.Warehouse.Compact.Forms
 		void RunActions()
 		{
 			RemoveAllViews();
+			AcceptButton = null;
+			_waiting = null;
 			while (_next < _operation.Actions.Count)
 			{
 				var action = _operation.Actions[_next++];
 				if (action.Interactive)
 				{
 					Visibility = ViewStates.Visible;
+					_waiting = action;
 					AddView(TextMarkup.Create(Context, action.Message));
-					AddButton(LR.Get("Далее"), () =>
-					{
-						action.Run();
-						RunActions();
-					});
+					AcceptButton = AddButton(LR.Get("Далее"), () => Answer(action.Value));
 					return;
 				}
-				action.Run();
+				action.Run(action.Value);
 			}
 			if (_document == null)
 				Finish();
@@ -50,10 +50,24 @@ namespace Alnotor.Warehouse.Compact.Forms
 				AddLabel(string.Format(LR.Get("Документ «{0}» открыт"), _operation.Name));
 		}
 
+		void Answer(string value)
+		{
+			_waiting.Run(value);
+			RunActions();
+		}
+
+		protected internal override void OnScan(string barcode)
+		{
+			if (_waiting != null)
+				Answer(barcode);
+		}
+
 		void Finish()
 		{
 			ActionSession.ActiveSession = null;
 			Close();
+			if (_document != null && MainApp.IsIntentWithDocument)
+				MainApp.ReplyToIntent(_document);
 		}
 
 		public override void OnBack()

@@ -17,7 +17,7 @@ namespace Alnotor.Warehouse.Compact.Forms
 			_login = AddEdit();
 			AddLabel(LR.Get("Пароль"));
 			_password = AddEdit();
-			AddButton(LR.Get("Войти"), () => TryLogin(_login.Text, _password.Text));
+			AcceptButton = AddButton(LR.Get("Войти"), () => TryLogin(_login.Text, _password.Text));
 		}
 
 		public static bool IsForceAuth { get; set; }

@@ -1818,6 +1818,7 @@ namespace Alnotor.Warehouse.Compact
 				}
 				else if (_startOnExitHandler)
 				{
+					_startOnExitHandler = false;
 					if (FormStack.Session["ChangeApp"] != null && (bool)FormStack.Session["ChangeApp"])
 					{
 						SelectApp(false);
@@ -2721,15 +2722,12 @@ namespace Alnotor.Warehouse.Compact
 					set = true;
 				}
 
-				if (set)
+				if (ActionBarManager != null)
 				{
-					if (ActionBarManager != null)
-					{
-						ActionBarManager.SetTitle(title);
-					}
-					
-					Rebranding.HasBrandNameApplied = true;
+					ActionBarManager.SetTitle(title);
 				}
+					
+				Rebranding.HasBrandNameApplied = set;
 			}
 			catch (Exception ex)
 			{
@@ -3376,7 +3374,6 @@ namespace Alnotor.Warehouse.Compact
 								case "atol smart.pro":
 									intentName = "alnotor.com.plugin.AtolSmartProbarcodescanner";
 									fileName = "com.alnotor.android.MobileSMARTS.v3.AtolSmartPro.apk";
-									LoadPlugin(intentName, fileName);
 									break;
 								case "simphone":
 									intentName = "alnotor.com.plugin.newlandn2sbarcodescanner";
@@ -3394,7 +3391,6 @@ namespace Alnotor.Warehouse.Compact
 								case "n7000r":
 									intentName = "alnotor.com.plugin.newlandn7000rbarcodescanner";
 									fileName = "com.alnotor.android.MobileSMARTS.v3.NewlandN7000R.apk";
-									LoadPlugin(intentName, fileName);
 									break;
 							}
 						}

@@ -8,6 +8,8 @@ namespace Alnotor.Warehouse.Compact.Forms
 	public class MainForm : Form
 	{
 		const int CheckUpdateItem = 1;
+		const int ChangeAppItem = 2;
+		const int ExitItem = 3;
 		static bool _updateChecked;
 		readonly TextView _barcode;
 
@@ -50,18 +52,42 @@ namespace Alnotor.Warehouse.Compact.Forms
 				if (document != null)
 					Open(document);
 			}
+			if (MainApp.IsIntentWithDocument)
+			{
+				var document = DocumentStorage.Read(FormStack.Session.GetString("IntentDocumentString"), null);
+				MainApp.IsIntentWithDocument = document != null;
+				if (document != null)
+					Open(document);
+				else
+					Log.Write(LR.Get("Тип документа из другого приложения недоступен пользователю: ") + FormStack.Session.GetString("IntentDocumentString"));
+			}
 		}
 
 		protected internal override void OnCreateMenu(IMenu menu)
 		{
 			menu.Add(0, CheckUpdateItem, 0, LR.Get("Проверить обновления"));
+			menu.Add(0, ChangeAppItem, 0, LR.Get("Сменить базу"));
+			menu.Add(0, ExitItem, 0, LR.Get("Выход"));
 		}
 
 		protected internal override bool OnMenuItemSelected(int itemId)
 		{
 			if (itemId == CheckUpdateItem)
 				ThreadPool.QueueUserWorkItem(x => CheckUpdate.Check(false));
-			return itemId == CheckUpdateItem;
+			else if (itemId == ChangeAppItem || itemId == ExitItem)
+			{
+				FormStack.Session["ChangeApp"] = itemId == ChangeAppItem;
+				FormStack.Session["EndApp"] = "true";
+				OnBack();
+			}
+			return itemId >= CheckUpdateItem && itemId <= ExitItem;
+		}
+
+		public override void OnBack()
+		{
+			FormStack.OwnerForm.RaiseFloatingButtonClickIfScannerActive();
+			FormStack.OwnerForm.HideFloatingButton();
+			Close();
 		}
 
 		protected internal override void OnScan(string barcode)

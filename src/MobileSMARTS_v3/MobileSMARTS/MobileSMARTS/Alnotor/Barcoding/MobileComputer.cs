@@ -19,7 +19,7 @@ namespace Alnotor.Barcoding
 
 	public static class BarcodeExtensions
 	{
-		static readonly Regex WiFi = new Regex("^WIFI:(?=.*S:[^;]+;).*;;$");
+		static readonly Regex WiFi = new Regex("^WIFI:(?=(.*;)?S:[^;]+;).*;;$");
 
 		public static bool IsBarcodeWiFiConnection(this string barcode)
 		{
@@ -53,7 +53,7 @@ namespace Alnotor.Barcoding
 		}
 
 		readonly Context _context;
-		readonly ScanReceiver _receiver;
+		ScanReceiver _receiver;
 
 		public MobileComputer() : this(Common.Context)
 		{
@@ -168,6 +168,7 @@ namespace Alnotor.Barcoding
 		{
 			if (_receiver != null)
 				_context.UnregisterReceiver(_receiver);
+			_receiver = null;
 		}
 	}
 

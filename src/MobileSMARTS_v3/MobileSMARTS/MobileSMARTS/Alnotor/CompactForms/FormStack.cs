@@ -52,6 +52,7 @@ namespace Alnotor.CompactForms
 		}
 
 		public string Text { get; set; }
+		protected internal Button AcceptButton { get; set; }
 
 		protected internal virtual void OnLoad()
 		{

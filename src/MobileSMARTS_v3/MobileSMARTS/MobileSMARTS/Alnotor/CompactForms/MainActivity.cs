@@ -129,6 +129,18 @@ namespace Alnotor.CompactForms
 				base.OnBackPressed();
 		}
 
+		public override bool DispatchKeyEvent(KeyEvent e)
+		{
+			var form = FormStack.TopForm;
+			if (form == null || (e.KeyCode != FormOptions.EnterKey && e.KeyCode != FormOptions.EscapeKey))
+				return base.DispatchKeyEvent(e);
+			if (e.Action == KeyEventActions.Up && e.KeyCode == FormOptions.EnterKey)
+				form.AcceptButton?.PerformClick();
+			else if (e.Action == KeyEventActions.Up)
+				form.OnBack();
+			return true;
+		}
+
 		public override bool OnOptionsItemSelected(IMenuItem item)
 		{
 			var form = FormStack.TopForm;

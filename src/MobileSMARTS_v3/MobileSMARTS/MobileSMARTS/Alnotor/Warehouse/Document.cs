@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text;
+using System.Xml;
 using System.Xml.Serialization;
 using Android.Views;
 using Alnotor.Warehouse.Compact;
@@ -18,6 +20,7 @@ namespace Alnotor.Warehouse
 
 	public static class DocumentStorage
 	{
+		static readonly XmlSerializer Serializer = new XmlSerializer(typeof(Document));
 		static List<DocumentType> _descriptions = new List<DocumentType>();
 
 		public static List<DocumentType> Descriptions
@@ -38,20 +41,27 @@ namespace Alnotor.Warehouse
 		public static void Persist(Document document)
 		{
 			Directory.CreateDirectory(Path.GetDirectoryName(FilePath(document.Id)));
-			using (var stream = File.Create(FilePath(document.Id)))
-				new XmlSerializer(typeof(Document)).Serialize(stream, document);
+			File.WriteAllText(FilePath(document.Id), ToXml(document));
+		}
+
+		public static string ToXml(Document document)
+		{
+			var text = new StringBuilder();
+			using (var writer = XmlWriter.Create(text, new XmlWriterSettings { OmitXmlDeclaration = true }))
+				Serializer.Serialize(writer, document, new XmlSerializerNamespaces(new[] { XmlQualifiedName.Empty }));
+			return text.ToString();
 		}
 
 		public static Document Load(string id, string documentTypeName)
 		{
-			if (!File.Exists(FilePath(id)))
-				return null;
-			using (var stream = File.OpenRead(FilePath(id)))
-			{
-				var document = (Document)new XmlSerializer(typeof(Document)).Deserialize(stream);
-				document.DocumentType = _descriptions.Find(t => t.Name == documentTypeName);
-				return document.DocumentType == null ? null : document;
-			}
+			return File.Exists(FilePath(id)) ? Read(File.ReadAllText(FilePath(id)), documentTypeName) : null;
+		}
+
+		public static Document Read(string xml, string documentTypeName)
+		{
+			var document = (Document)Serializer.Deserialize(new StringReader(xml));
+			document.DocumentType = _descriptions.Find(t => t.Name == (documentTypeName ?? document.DocumentTypeName));
+			return document.DocumentType == null ? null : document;
 		}
 	}
 

@@ -52,11 +52,13 @@ namespace Alnotor.Warehouse
 		[XmlAttribute]
 		public string Value { get; set; }
 
-		public void Run()
+		public void Run(string value)
 		{
 			bool flag;
-			if (!string.IsNullOrEmpty(Session))
-				FormStack.Session[Session] = bool.TryParse(Value, out flag) ? (object)flag : Value;
+			if (Session == "currentUser")
+				FormStack.Session[Session] = Environment.Users.FindById(value);
+			else if (!string.IsNullOrEmpty(Session))
+				FormStack.Session[Session] = bool.TryParse(value, out flag) ? (object)flag : value;
 		}
 	}
 

@@ -9,11 +9,11 @@ namespace Alnotor.Warehouse.Compact.Infrastructure.AppSelection
 		{
 			Text = LR.Get("Выбор базы");
 			FormStack.Session["selectedApp"] = null;
-			var apps = FormStack.Session["avaibleApps"] as AppInstanceInfoList;
-			if (apps == null || apps.Count == 0)
+			var apps = (FormStack.Session["avaibleApps"] as AppInstanceInfoList ?? new AppInstanceInfoList()).FindAll(a => !Config.Config.Instance.IsAppFiltered(a));
+			if (apps.Count == 0)
 				AddLabel(LR.Get("Нет доступных баз"));
 			else
-				foreach (var app in apps.FindAll(a => !Config.Config.Instance.IsAppFiltered(a)))
+				foreach (var app in apps)
 					AddButton(app.Name ?? app.Id, () =>
 					{
 						FormStack.Session["selectedApp"] = app;
