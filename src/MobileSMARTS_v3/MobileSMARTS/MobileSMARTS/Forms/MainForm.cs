@@ -54,12 +54,13 @@ namespace Alnotor.Warehouse.Compact.Forms
 			}
 			if (MainApp.IsIntentWithDocument)
 			{
-				var document = DocumentStorage.Read(FormStack.Session.GetString("IntentDocumentString"), null);
+				var xml = FormStack.Session.GetString("IntentDocumentString");
+				var document = DocumentStorage.Read(xml, null);
 				MainApp.IsIntentWithDocument = document != null;
 				if (document != null)
 					Open(document);
 				else
-					Log.Write(LR.Get("Тип документа из другого приложения недоступен пользователю: ") + FormStack.Session.GetString("IntentDocumentString"));
+					Log.Write(LR.Get("Тип документа из другого приложения недоступен пользователю: ") + xml);
 			}
 		}
 
