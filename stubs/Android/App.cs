@@ -204,6 +204,7 @@ namespace Android.App
 		internal string Message;
 		internal View View;
 		internal bool Cancelable = true;
+		bool _created;
 		internal readonly string[] ButtonTexts = new string[3];
 		internal readonly EventHandler<DialogClickEventArgs>[] Handlers = new EventHandler<DialogClickEventArgs>[3];
 
@@ -279,11 +280,13 @@ namespace Android.App
 
 		public void SetMessage(string message)
 		{
-			Message = message;
+			if (!_created || Message != null)
+				Message = message;
 		}
 
 		public void Show()
 		{
+			_created = true;
 			Host.ShowDialog(this);
 		}
 
@@ -419,6 +422,14 @@ namespace Android.Support.V4.Content
 		public static Android.Content.Res.ColorStateList GetColorStateList(Context context, int id)
 		{
 			return new Android.Content.Res.ColorStateList();
+		}
+	}
+
+	public class FileProvider : Java.Lang.Object
+	{
+		public static Android.Net.Uri GetUriForFile(Context context, string authority, Java.IO.File file)
+		{
+			return Host.ProviderUri(authority, file.AbsolutePath);
 		}
 	}
 }

@@ -11,6 +11,7 @@ namespace Android.Content
 {
 	public enum ActivityFlags
 	{
+		GrantReadUriPermission = 1,
 		NewTask = 0x10000000,
 		SingleTop = 0x20000000,
 		ClearTop = 0x4000000,
@@ -107,6 +108,7 @@ namespace Android.Content
 		public const string ActionView = "android.intent.action.VIEW";
 		public const string ActionMain = "android.intent.action.MAIN";
 		public const string ActionSend = "android.intent.action.SEND";
+		public const string ActionSendMultiple = "android.intent.action.SEND_MULTIPLE";
 		public const string ExtraStream = "android.intent.extra.STREAM";
 		public const string ExtraText = "android.intent.extra.TEXT";
 
@@ -153,6 +155,11 @@ namespace Android.Content
 		public string Type { get; set; }
 		public ComponentName Component { get; private set; }
 
+		internal IEnumerable<Net.Uri> Uris
+		{
+			get { return new[] { Data }.Concat(Bundle.Values.Values.SelectMany(v => v as IEnumerable<OS.IParcelable> ?? new[] { v as OS.IParcelable })).OfType<Net.Uri>(); }
+		}
+
 		public string DataString
 		{
 			get { return Data == null ? null : Data.ToString(); }
@@ -196,6 +203,18 @@ namespace Android.Content
 			return this;
 		}
 
+		public Intent PutParcelableArrayListExtra(string name, IList<OS.IParcelable> value)
+		{
+			Bundle.Values[name] = value;
+			return this;
+		}
+
+		public Intent SetType(string type)
+		{
+			Type = type;
+			return this;
+		}
+
 		public Intent SetComponent(ComponentName component)
 		{
 			Component = component;
@@ -221,7 +240,7 @@ namespace Android.Content
 			if (Component != null) parts.Add(Component.PackageName + "/" + Component.ClassName);
 			if (Data != null) parts.Add(Data.ToString());
 			if (Type != null) parts.Add(Type);
-			parts.AddRange(Bundle.Values.Select(p => p.Key + "=" + p.Value));
+			parts.AddRange(Bundle.Values.Select(p => p.Key + "=" + (p.Value is IEnumerable<OS.IParcelable> ? string.Join(",", (IEnumerable<OS.IParcelable>)p.Value) : p.Value)));
 			return string.Join(" ", parts);
 		}
 	}

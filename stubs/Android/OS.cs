@@ -123,6 +123,10 @@ namespace Android.OS
 		}
 	}
 
+	public interface IParcelable
+	{
+	}
+
 	public class PersistableBundle : Bundle
 	{
 	}
@@ -324,7 +328,7 @@ namespace Android.Media
 
 namespace Android.Net
 {
-	public class Uri : Java.Lang.Object
+	public class Uri : Java.Lang.Object, OS.IParcelable
 	{
 		readonly string _text;
 

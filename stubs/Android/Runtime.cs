@@ -317,6 +317,9 @@ namespace Android.Runtime
 			var type = intent.ActivityType ?? (intent.Component == null ? FindActivity(intent) : null);
 			if (type == null)
 			{
+				var exposed = intent.Uris.FirstOrDefault(u => u.ToString().StartsWith("file://"));
+				if (exposed != null && Build.VERSION.SdkInt >= BuildVersionCodes.N)
+					throw new Java.Lang.RuntimeException("FileUriExposedException: " + exposed + " exposed beyond app");
 				Event("start activity " + intent);
 				return;
 			}
@@ -451,6 +454,22 @@ namespace Android.Runtime
 			var name = ResourceName(kind, id);
 			var file = name == null ? null : Path.Combine(AppDir, "Resources", folder, name + extension);
 			return file != null && File.Exists(file) ? file : null;
+		}
+
+		internal static Net.Uri ProviderUri(string authority, string path)
+		{
+			XNamespace android = "http://schemas.android.com/apk/res/android";
+			var provider = XDocument.Load(Path.Combine(AppDir, "AndroidManifest.xml")).Descendants("provider").FirstOrDefault(p => (string)p.Attribute(android + "authorities") == authority);
+			if (provider == null)
+				throw new Java.Lang.RuntimeException("IllegalArgumentException: Couldn't find meta-data for provider with authority " + authority);
+			var paths = ((string)provider.Element("meta-data").Attribute(android + "resource")).Split('/')[1];
+			foreach (var root in XDocument.Load(Path.Combine(AppDir, "Resources", "xml", paths + ".xml")).Root.Elements("external-path"))
+			{
+				var dir = Path.GetFullPath(Path.Combine(DataDir, "sdcard", (string)root.Attribute("path"))).TrimEnd('/') + "/";
+				if (path.StartsWith(dir))
+					return Net.Uri.Parse("content://" + authority + "/" + (string)root.Attribute("name") + "/" + path.Substring(dir.Length));
+			}
+			throw new Java.Lang.RuntimeException("IllegalArgumentException: Failed to find configured root that contains " + path);
 		}
 
 		internal static IEnumerable<Tuple<int, string>> MenuItems(int menuId)

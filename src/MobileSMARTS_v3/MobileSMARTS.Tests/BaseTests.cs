@@ -1,4 +1,6 @@
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using Xunit;
 
 namespace MobileSMARTS.Tests
@@ -53,13 +55,19 @@ namespace MobileSMARTS.Tests
 		{
 			var data = TwoBases();
 			File.WriteAllText(Path.Combine(data, "sdcard/MobileSMARTS/Documents/Alpha/Configuration.xml"), "<Configuration><Users>");
+			var server = new TcpListener(IPAddress.Loopback, 0);
+			server.Start();
+			Terminal.Write(data, "sdcard/MobileSMARTS/Documents/Remote/AppInstance.xml", "<AppInstanceInfo><Id>r</Id><Name>Remote</Name><MSServerAddress>" + server.LocalEndpoint + "</MSServerAddress></AppInstanceInfo>");
 			using (var t = new Terminal(data))
 			{
 				t.Tap("Alpha");
 				t.WaitFor("Не удалось открыть базу.");
 				t.Tap("Закрыть");
 				t.WaitFor("## Выбор базы");
-				t.WaitFor("] Beta");
+				t.Tap("Remote");
+				t.WaitFor("...открытие базы...");
+				server.Stop();
+				t.WaitFor("Не удалось открыть базу.");
 			}
 		}
 

@@ -120,7 +120,7 @@ namespace MobileSMARTS.Tests
 				t.WaitFor("(restart crash=True)");
 				t.WaitFor("Отправить журналы разработчикам?");
 				t.Tap("Да");
-				t.WaitFor("(start activity android.intent.action.SEND android.intent.extra.STREAM=file://" + Path.Combine(t.MainPath, "Log", "MobileSMARTS.log"));
+				t.WaitFor("(start activity android.intent.action.SEND_MULTIPLE text/plain android.intent.extra.STREAM=content://com.alnotor.android.MobileSMARTS.fileprovider/MobileSMARTS/Log/MobileSMARTS.log,content://com.alnotor.android.MobileSMARTS.fileprovider/MobileSMARTS/logcat.log");
 				t.WaitFor("## Вход");
 				Assert.True(File.Exists(Path.Combine(t.MainPath, "logcat.log")));
 				Assert.DoesNotContain("Ошибка создания файла logcat", t.Log);

@@ -9,8 +9,8 @@ namespace Alnotor.Warehouse.Compact
 		public static void Install(Activity activity, string fileName)
 		{
 			var intent = new Intent(Intent.ActionView);
-			intent.SetDataAndType(Android.Net.Uri.Parse("file://" + fileName), "application/vnd.android.package-archive");
-			intent.AddFlags(ActivityFlags.NewTask);
+			intent.SetDataAndType(Android.Support.V4.Content.FileProvider.GetUriForFile(activity, activity.PackageName + ".fileprovider", new Java.IO.File(fileName)), "application/vnd.android.package-archive");
+			intent.AddFlags(ActivityFlags.NewTask | ActivityFlags.GrantReadUriPermission);
 			activity.StartActivity(intent);
 		}
 

@@ -85,6 +85,7 @@ namespace Alnotor.Warehouse.Compact
 			};
 			client.DownloadFileCompleted += (s, e) =>
 			{
+				client.Dispose();
 				if (DownloadComplete != null)
 					DownloadComplete(null, e);
 			};

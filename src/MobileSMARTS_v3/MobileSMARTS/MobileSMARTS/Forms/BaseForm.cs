@@ -515,8 +515,9 @@ namespace Alnotor.Warehouse.Compact
 					}
 				}
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				Log.Write(LR.Get("Ошибка при сканировании штрихкода базы."), ex);
 			}
 
 			return handled;
@@ -1013,7 +1014,10 @@ namespace Alnotor.Warehouse.Compact
 
 								CheckUpdate.Download(obj.FilePath, updateFilePath);
 							}
-							catch { }
+							catch (Exception ex)
+							{
+								CheckUpdate_DownloadComplete(null, new AsyncCompletedEventArgs(ex, false, null));
+							}
 							finally
 							{
 								isBreak = true;
@@ -1074,7 +1078,10 @@ namespace Alnotor.Warehouse.Compact
 
 					CheckUpdate.DownloadChunked(obj.FilePath, updateFilePath, token);
 				}
-				catch { }
+				catch (Exception ex)
+				{
+					CheckUpdate_DownloadComplete(null, new AsyncCompletedEventArgs(ex, false, null));
+				}
 			}
 			else if (result == DialogResult.Cancel)
 			{
@@ -1767,7 +1774,8 @@ namespace Alnotor.Warehouse.Compact
 					MainApp.CurrentApp = null;
 					SelectApp(false);
 				}
-				Login();
+				else
+					Login();
 			}
 			else if (sender.GetType() == typeof(ShowErrorForm))
 			{
@@ -1921,7 +1929,8 @@ namespace Alnotor.Warehouse.Compact
 
 					BarcodeLoginForm.IsForceAuth = true;
 					MainApp.ProcessLogin();
-					callback(false);
+					if (callback != null)
+						callback(false);
 				}
 			}
 			catch (Exception ex)
@@ -2066,7 +2075,7 @@ namespace Alnotor.Warehouse.Compact
 				if (list != null)
 				{
 					var forcedSelectApp = list.FindById(forcedSelectAppId);
-					if (forcedSelectAppId != null && !Config.Config.Instance.IsAppFiltered(forcedSelectApp))
+					if (forcedSelectApp != null && !Config.Config.Instance.IsAppFiltered(forcedSelectApp))
 					{
 						CallSelectApp(forcedSelectApp, callback);
 						return;
@@ -2858,7 +2867,7 @@ namespace Alnotor.Warehouse.Compact
 						case "supoin":
 						case "csi":
 							{
-								string model = Android.OS.Build.Model;
+								string model = Android.OS.Build.Model.ToLower();
 								if (model != null && (model == "mcs63" || model == "sht3x-4g" || model == "sht"))
 								{
 									StopPlugin(pluginInfo.intentName);

@@ -30,7 +30,7 @@ namespace Alnotor.CompactForms
 
 		public void SetFloatingButtonResorceImage(int id)
 		{
-			FloatingButtonDrawable = new BitmapDrawable(BitmapFactory.DecodeResource(null, id));
+			FloatingButtonDrawable = new BitmapDrawable(BitmapFactory.DecodeResource(_button.Context.Resources, id));
 		}
 
 		public void SetFloatingButtonDrawable(Drawable drawable)

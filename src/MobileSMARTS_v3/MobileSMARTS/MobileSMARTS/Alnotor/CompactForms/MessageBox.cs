@@ -102,7 +102,7 @@ namespace Alnotor.CompactForms
 			{
 				if (_dialog == null)
 				{
-					_dialog = new AlertDialog.Builder(owner).SetCancelable(false).Create();
+					_dialog = new AlertDialog.Builder(owner).SetCancelable(false).SetMessage(text).Create();
 					_dialog.Show();
 				}
 				_dialog.SetMessage(text);

@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Android.App;
 using Android.Content;
 using Android.OS;
+using Android.Support.V4.Content;
 using Alnotor.Infrastructure;
 
 namespace Alnotor.CompactForms.CrashDetect
@@ -28,8 +30,15 @@ namespace Alnotor.CompactForms.CrashDetect
 				if (r == DialogResult.Yes)
 				{
 					activity.DumpLogcat();
-					activity.StartActivity(new Intent(Intent.ActionSend)
-						.PutExtra(Intent.ExtraStream, Android.Net.Uri.Parse("file://" + Log.FileName))
+					var authority = activity.PackageName + ".fileprovider";
+					activity.StartActivity(new Intent(Intent.ActionSendMultiple)
+						.SetType("text/plain")
+						.AddFlags(ActivityFlags.GrantReadUriPermission)
+						.PutParcelableArrayListExtra(Intent.ExtraStream, new List<IParcelable>
+						{
+							FileProvider.GetUriForFile(activity, authority, new Java.IO.File(Log.FileName)),
+							FileProvider.GetUriForFile(activity, authority, new Java.IO.File(Path.Combine(PathConfiguration.MainPath, "logcat.log")))
+						})
 						.PutExtra(Intent.ExtraText, Path.Combine(PathConfiguration.MainPath, "logcat.log")));
 				}
 				CrashLogsSendingCompleteOrCanceled?.Invoke(bundle, EventArgs.Empty);
