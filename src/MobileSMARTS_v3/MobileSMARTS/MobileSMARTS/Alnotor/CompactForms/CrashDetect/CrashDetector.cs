@@ -31,15 +31,16 @@ namespace Alnotor.CompactForms.CrashDetect
 				{
 					activity.DumpLogcat();
 					var authority = activity.PackageName + ".fileprovider";
+					var logcat = Path.Combine(PathConfiguration.MainPath, "logcat.log");
 					activity.StartActivity(new Intent(Intent.ActionSendMultiple)
 						.SetType("text/plain")
 						.AddFlags(ActivityFlags.GrantReadUriPermission)
 						.PutParcelableArrayListExtra(Intent.ExtraStream, new List<IParcelable>
 						{
 							FileProvider.GetUriForFile(activity, authority, new Java.IO.File(Log.FileName)),
-							FileProvider.GetUriForFile(activity, authority, new Java.IO.File(Path.Combine(PathConfiguration.MainPath, "logcat.log")))
+							FileProvider.GetUriForFile(activity, authority, new Java.IO.File(logcat))
 						})
-						.PutExtra(Intent.ExtraText, Path.Combine(PathConfiguration.MainPath, "logcat.log")));
+						.PutExtra(Intent.ExtraText, logcat));
 				}
 				CrashLogsSendingCompleteOrCanceled?.Invoke(bundle, EventArgs.Empty);
 			});
