@@ -760,9 +760,9 @@ namespace Alnotor.Warehouse.Compact
 			PendingIntent pendingIntent = PendingIntent.GetActivity(Android.App.Application.Context, 999, mStartActivity, PendingIntentFlags.OneShot);
 			AlarmManager mgr = (AlarmManager)Android.App.Application.Context.GetSystemService(Android.App.Application.AlarmService);
 
-			if ((int)Android.OS.Build.VERSION.SdkInt >= 19)
+			if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
 			{
-				if ((int)Android.OS.Build.VERSION.SdkInt >= 23)
+				if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.M)
 					mgr.SetExactAndAllowWhileIdle(AlarmType.Rtc, Java.Lang.JavaSystem.CurrentTimeMillis() + 1000, pendingIntent);
 				else
 					mgr.SetExact(AlarmType.Rtc, Java.Lang.JavaSystem.CurrentTimeMillis() + 1000, pendingIntent);
@@ -2766,7 +2766,7 @@ namespace Alnotor.Warehouse.Compact
 		{
 			var returnValue = false;
 
-			if ((int)Android.OS.Build.VERSION.SdkInt < (int)code)
+			if (Android.OS.Build.VERSION.SdkInt < code)
 			{
 				returnValue = true;
 				_incompatibleFirmwareMessage = string.Format(LR.Get("На ТСД установлена прошивка версии {0}. Для корректной работы требуется как минимум версия {1} Рекомендуется обновить версию!"), Android.OS.Build.VERSION.Release, stringCode);
@@ -3905,7 +3905,7 @@ namespace Alnotor.Warehouse.Compact
 									nLarge = 19;
 									break;
 								case "ds5ax":
-									if ((int)Android.OS.Build.VERSION.SdkInt < 28)
+									if (Android.OS.Build.VERSION.SdkInt < BuildVersionCodes.P)
 										break;
 
 									nList = nList - 2;
@@ -4055,7 +4055,7 @@ namespace Alnotor.Warehouse.Compact
 									nLarge = nLarge - 3;
 									break;
 								case "rk25":
-									if ((int)Android.OS.Build.VERSION.SdkInt < 28)
+									if (Android.OS.Build.VERSION.SdkInt < BuildVersionCodes.P)
 										break;
 
 									nList = nList - 2;
