@@ -795,7 +795,7 @@ namespace Alnotor.Warehouse.Compact
 				string[] rights = { Android.Manifest.Permission.Camera };
 				var s = LR.Get("Для возможности использования камеры устройства для сканирования штрихкодов необходимо получить разрешение на доступ к камере.\n\nИначе вы не сможете воспользоваться удобной функцией приложения.");
 
-				ShowMessagePermission((Context)this, s,
+				ShowMessagePermission(this, s,
 					() => CheckAndRequestPermissions(rights, () => act(), () => act())
 				);
 			}
@@ -818,7 +818,7 @@ namespace Alnotor.Warehouse.Compact
 				string[] rights = { Android.Manifest.Permission.ReadPhoneState };
 				var s = LR.Get("Для возможности получения серийного номера или IMEI приложению требуется разрешение на доступ к состоянию устройства.\n\nБез этого разрешения у вас возникнут трудности с получением лицензии на программу.");
 
-				ShowMessagePermission((Context)this, s,
+				ShowMessagePermission(this, s,
 					() => CheckAndRequestPermissions(rights, () => act(), () => act())
 				);
 			}
@@ -841,7 +841,7 @@ namespace Alnotor.Warehouse.Compact
 				string[] rights = { Android.Manifest.Permission.WriteExternalStorage };
 				var s = LR.Get("Для работы приложения необходимо получить разрешение на доступ к файлам.\n\nЭто обязательно - без данного разрешения приложение не может работать и будет закрыто.");
 
-				ShowMessagePermission((Context)this, s,
+				ShowMessagePermission(this, s,
 					() => CheckAndRequestPermissions(
 						rights,
 						() => act(),
@@ -1085,7 +1085,7 @@ namespace Alnotor.Warehouse.Compact
 			}
 			else if (result == DialogResult.Cancel)
 			{
-				ISharedPreferences sharedPreferences = Android.Preferences.PreferenceManager.GetDefaultSharedPreferences(FormStack.OwnerForm as Context);
+				ISharedPreferences sharedPreferences = Android.Preferences.PreferenceManager.GetDefaultSharedPreferences(FormStack.OwnerForm);
 
 				if (sharedPreferences != null)
 				{
@@ -1268,7 +1268,7 @@ namespace Alnotor.Warehouse.Compact
 			_actionBarManager.IcMenuSave = Resource.Drawable.ic_done_black_24dp;
 
 			bottomBar = new BottomBar(this);
-			(bottomBar as View).Visibility = BottomBarVisibility;
+			bottomBar.Visibility = BottomBarVisibility;
 
 			RunOnUiThread(InitLayout);
 
@@ -1602,8 +1602,8 @@ namespace Alnotor.Warehouse.Compact
 			_layoutMain.AddView(_layout, layoutParams);
 
 			var bottomBarLayoutParams = new RelativeLayout.LayoutParams(RelativeLayout.LayoutParams.MatchParent, RelativeLayout.LayoutParams.WrapContent);
-			(bottomBar as View).ContentDescription = "BottomBar";
-			bottomBarLayout.AddView((bottomBar as View), bottomBarLayoutParams);
+			bottomBar.ContentDescription = "BottomBar";
+			bottomBarLayout.AddView(bottomBar, bottomBarLayoutParams);
 
 			CompactForms.FloatingActionButton.NewOp.Create(this, _layoutMain, bottomBarLayout.Id,
 				Resource.Layout.floating_button_add, 0);
