@@ -376,8 +376,7 @@ namespace Alnotor.Warehouse.Compact
 					{
 						if (c.PreferredActionBarHidden != null)
 						{
-							bool? pref_ActionBarHidden = c.PreferredActionBarHidden;
-							actionBarHidden = (bool)pref_ActionBarHidden;
+							actionBarHidden = (bool)c.PreferredActionBarHidden;
 						}
 					}
 					else
@@ -1203,9 +1202,7 @@ namespace Alnotor.Warehouse.Compact
 			string manufacturer = Android.OS.Build.Manufacturer.ToLower();
 			string productmodel = Android.OS.Build.Model.ToLower();
 
-			bool respond = (manufacturer == "sinovoip" && productmodel == "checkway-id1101");
-
-			return respond;
+			return manufacturer == "sinovoip" && productmodel == "checkway-id1101";
 		}
 
 		private static bool IsNewlandKiosk()
@@ -1213,11 +1210,9 @@ namespace Alnotor.Warehouse.Compact
 			string manufacturer = Android.OS.Build.Manufacturer.ToLower();
 			string productmodel = Android.OS.Build.Model.ToLower();
 
-			bool respond = (manufacturer == "zdmid" && productmodel == "nquire1000") ||
+			return (manufacturer == "zdmid" && productmodel == "nquire1000") ||
 				(manufacturer == "rockchip" && productmodel.StartsWith("nq1000")) ||
 				(manufacturer == "newland" && productmodel == "nquire 300");
-
-			return respond;
 		}
 
 		private static bool IsAtolKiosk()
@@ -1225,9 +1220,7 @@ namespace Alnotor.Warehouse.Compact
 			string manufacturer = Android.OS.Build.Manufacturer.ToLower();
 			string productmodel = Android.OS.Build.Model.ToLower();
 
-			bool respond = (manufacturer == "allwinner" && productmodel == "quad-core a64 p3");
-
-			return respond;
+			return manufacturer == "allwinner" && productmodel == "quad-core a64 p3";
 		}
 
 		private static bool IsCK100()
@@ -1235,9 +1228,7 @@ namespace Alnotor.Warehouse.Compact
 			string manufacturer = Android.OS.Build.Manufacturer.ToLower();
 			string model = Android.OS.Build.Model.ToLower();
 
-			bool respond = (manufacturer == "rockchip" && model.StartsWith("ck100"));
-
-			return respond;
+			return manufacturer == "rockchip" && model.StartsWith("ck100");
 		}
 
 		private static bool IsCSIKiosk()
@@ -1245,9 +1236,7 @@ namespace Alnotor.Warehouse.Compact
 			string manufacturer = Android.OS.Build.Manufacturer.ToLower();
 			string productmodel = Android.OS.Build.Model.ToLower();
 
-			bool respond = manufacturer == "poslab" && productmodel == "pchk-z83";
-
-			return respond;
+			return manufacturer == "poslab" && productmodel == "pchk-z83";
 		}
 
 		private void AfterInitHardwareThread()
@@ -1559,7 +1548,6 @@ namespace Alnotor.Warehouse.Compact
 			try
 			{
 				var typedValue = new Android.Util.TypedValue();
-				var theme = this.Theme;
 				if (this.Theme.ResolveAttribute(Android.Resource.Attribute.TextColorPrimary, typedValue, true))
 				{
 					var colorStateList = Android.Support.V4.Content.ContextCompat.GetColorStateList(this, typedValue.ResourceId);
@@ -2867,8 +2855,7 @@ namespace Alnotor.Warehouse.Compact
 						case "supoin":
 						case "csi":
 							{
-								string model = Android.OS.Build.Model.ToLower();
-								if (model != null && (model == "mcs63" || model == "sht3x-4g" || model == "sht"))
+								if (productmodel != null && (productmodel == "mcs63" || productmodel == "sht3x-4g" || productmodel == "sht"))
 								{
 									StopPlugin(pluginInfo.intentName);
 								}
@@ -3686,9 +3673,6 @@ namespace Alnotor.Warehouse.Compact
 
 			string manufacturer = Build.Manufacturer.ToLower();
 			string productmodel = Build.Model.ToLower();
-
-			float dimens = Resources.GetDimension(Resource.Dimension.global_layout_pad);
-			int dimensPixels = Resources.GetDimensionPixelSize(Resource.Dimension.global_layout_pad);
 
 			// good size for 5-7 inch displays
 			if (screensize >= 6)

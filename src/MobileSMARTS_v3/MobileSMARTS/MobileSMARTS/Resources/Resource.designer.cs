@@ -10,7 +10,6 @@ namespace Alnotor.Warehouse.Compact
 
 		public partial class Dimension
 		{
-			public const int global_layout_pad = 0x7f060000;
 			public const int statusbar_padding = 0x7f060001;
 		}
 
