@@ -951,7 +951,7 @@ namespace Alnotor.Warehouse.Compact
 
 			MainApp.Pause();
 
-			CheckUpdate.UpdateAvailable -= BaseForm_UpdateAvailable;
+			CheckUpdate.UpdateAvailable -= CheckUpdate_UpdateAvailable;
 			CheckUpdate.UpdateUnavailable -= CheckUpdate_UpdateUnavailable;
 			CheckUpdate.PluginsUpdateAvailable -= CheckUpdate_PluginsUpdateAvailable;
 			CrashDetector.OnApplicationClosing(this);
@@ -966,7 +966,7 @@ namespace Alnotor.Warehouse.Compact
 
 			MainApp.Resume();
 
-			CheckUpdate.UpdateAvailable += BaseForm_UpdateAvailable;
+			CheckUpdate.UpdateAvailable += CheckUpdate_UpdateAvailable;
 			CheckUpdate.UpdateUnavailable += CheckUpdate_UpdateUnavailable;
 			CheckUpdate.PluginsUpdateAvailable += CheckUpdate_PluginsUpdateAvailable;
 		}
@@ -986,9 +986,9 @@ namespace Alnotor.Warehouse.Compact
 							waitEvent.Reset();
 							MessageBox.Show(string.Format(LR.Get("Доступно обновление\n {0}\n версия {1}.\n Скачать обновление и обновить сейчас?"),
 									obj.ProductName, obj.Version),
-								LR.Get("Обновление"), MessageBoxButtons.YesNo, new[] { LR.Get("Да"), LR.Get("Нет") }, xx =>
+								LR.Get("Обновление"), MessageBoxButtons.YesNo, new[] { LR.Get("Да"), LR.Get("Нет") }, result =>
 								{
-						if (xx == DialogResult.Yes)
+						if (result == DialogResult.Yes)
 						{
 							progress = new ProgressMessage(
 							LR.Get("Скачивание обновления"),
@@ -1093,7 +1093,7 @@ namespace Alnotor.Warehouse.Compact
 			}
 		}
 
-		void BaseForm_UpdateAvailable(object sender, EventArgs e)
+		void CheckUpdate_UpdateAvailable(object sender, EventArgs e)
 		{
 			try
 			{
@@ -1111,7 +1111,7 @@ namespace Alnotor.Warehouse.Compact
 						else
 						{
 							MessageBox.Show(string.Format(LR.Get("Доступно обновление приложения с версии {0} до {1}. Скачать обновление и обновить сейчас?"), MainApp.ProgramVersion, obj.Version),
-								LR.Get("Обновление"), MessageBoxButtons.YesNoCancel, new[] { LR.Get("Да"), LR.Get("Нет"), LR.Get("Больше не спрашивать") }, xx => UpdateMessageResult(xx, obj));
+								LR.Get("Обновление"), MessageBoxButtons.YesNoCancel, new[] { LR.Get("Да"), LR.Get("Нет"), LR.Get("Больше не спрашивать") }, result => UpdateMessageResult(result, obj));
 						}
 					}
 					catch (SupportUntilLicensingException)
@@ -1192,9 +1192,9 @@ namespace Alnotor.Warehouse.Compact
 
 		private bool IsKiosk()
 		{
-			var batteryStatus = (CommonDevice.Current != null && CommonDevice.Current.IsPriceChecker);
+			var isPriceChecker = (CommonDevice.Current != null && CommonDevice.Current.IsPriceChecker);
 
-			return batteryStatus || IsNewlandKiosk() || IsAtolKiosk() || IsCK100() || IsCSIKiosk() || IsCheckWayKiosk();
+			return isPriceChecker || IsNewlandKiosk() || IsAtolKiosk() || IsCK100() || IsCSIKiosk() || IsCheckWayKiosk();
 		}
 
 		private static bool IsCheckWayKiosk()
